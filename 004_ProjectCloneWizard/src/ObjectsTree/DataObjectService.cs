@@ -1,0 +1,90 @@
+using System;
+using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Windows.Threading;
+using Welletec.Pilot.SDK;
+using DynamicData;
+using ProjectCloneWizard.Data;
+using DataObject = ProjectCloneWizard.Data.DataObject;
+
+namespace ProjectCloneWizard.ObjectsTree
+{
+    public class DataObjectService : IDataObjectService
+    {
+        private readonly IObjectsRepository _repository;
+        private readonly IChildrenFilter _childrenFilter;
+        private readonly CompositeDisposable _cleanUp = new CompositeDisposable();
+        private readonly SourceCache<DataObject, Guid> _dataObjects = new SourceCache<DataObject, Guid>(x => x.Id);
+
+        public IObservableCache<DataObject, Guid> DataObjects => _dataObjects.AsObservableCache();
+
+        public DataObjectService(IObjectsRepository repository, IChildrenFilter childrenFilter)
+        {
+            _repository = repository;
+            _childrenFilter = childrenFilter;
+            _cleanUp.Add(_dataObjects);
+        }
+
+        /// <summary>
+        /// Watches one object. On each update that passes the filter, its children are listed and
+        /// requested. isAddParent also puts the object itself into the cache.
+        /// </summary>
+        public void Load(Guid id, Action nothingLoaded, bool isAddParent)
+        {
+            // Every call adds a subscription that lives until Dispose, and repeated calls on the
+            // same id all stay active.
+            var subscribe = _repository.SubscribeObjects(new[] { id })
+                                       .Where(x => _childrenFilter.Filter(x))
+                                       .SubscribeOnDispatcher(DispatcherPriority.Background)
+                                       .Subscribe(o =>
+                                       {
+                                           var children = _childrenFilter.ChildrenFilter(o).ToList();
+                                           if (children.Count == 0)
+                                           {
+                                               // Called again on every later update of the object
+                                               // that still has no children.
+                                               nothingLoaded();
+                                               return;
+                                           }
+
+                                           if (isAddParent)
+                                           {
+                                               var obj = new DataObject(o);
+                                               // The cache is keyed by Id, so repeated
+                                               // notifications replace the entry instead of
+                                               // duplicating it.
+                                               _dataObjects.AddOrUpdate(obj);
+                                           }
+
+                                           Load(children);
+                                       });
+
+            _cleanUp.Add(subscribe);
+        }
+
+        /// <summary>
+        /// Adds each requested child that passes the filter, and keeps updating it for as long as
+        /// the service lives.
+        /// </summary>
+        private void Load(System.Collections.Generic.IEnumerable<Guid> ids)
+        {
+            var subscribe = _repository.SubscribeObjects(ids)
+                                       .Where(x => _childrenFilter.Filter(x))
+                                       .SubscribeOnDispatcher(DispatcherPriority.Background)
+                                       .Subscribe(o =>
+                                       {
+                                           var obj = new DataObject(o);
+                                           _dataObjects.AddOrUpdate(obj);
+                                       });
+
+            _cleanUp.Add(subscribe);
+        }
+
+        public void Dispose()
+        {
+            // Disposes the cache and every subscription that Load created.
+            _cleanUp.Dispose();
+        }
+    }
+}

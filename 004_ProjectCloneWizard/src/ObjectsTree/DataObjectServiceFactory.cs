@@ -1,0 +1,45 @@
+using Welletec.Pilot.SDK;
+using ProjectCloneWizard.Data;
+
+namespace ProjectCloneWizard.ObjectsTree
+{
+    /// <summary>
+    /// Both factories return a new service on every call, each with its own cache and
+    /// subscriptions. They differ only in which children filter decides what gets loaded.
+    /// </summary>
+    internal class ListViewDataObjectServiceFactory : IDataObjectServiceFactory
+    {
+        private readonly IObjectsRepository _repository;
+
+        public ListViewDataObjectServiceFactory(IObjectsRepository repository)
+        {
+            _repository = repository;
+        }
+
+        public IDataObjectService GetService()
+        {
+            // Children come from the list view, and the filter drops shortcut objects.
+            var objectFilter = new ListViewChildrenFilter(_repository);
+            var service = new DataObjectService(_repository, objectFilter);
+            return service;
+        }
+    }
+
+    internal class StorageDataObjectServiceFactory : IDataObjectServiceFactory
+    {
+        private readonly IObjectsRepository _repository;
+
+        public StorageDataObjectServiceFactory(IObjectsRepository repository)
+        {
+            _repository = repository;
+        }
+
+        public IDataObjectService GetService()
+        {
+            // Children come from the storage view, and every alive object is kept.
+            var objectFilter = new StorageChildrenFilter(_repository);
+            var service = new DataObjectService(_repository, objectFilter);
+            return service;
+        }
+    }
+}

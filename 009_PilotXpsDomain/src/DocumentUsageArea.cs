@@ -1,0 +1,14 @@
+namespace Pilot.Xps.Domain
+{
+    public enum DocumentUsageArea
+    {
+        Original,
+        TextOnly,
+        ImagesOnly,
+        GeometryOnly,
+        TextAndGeometry,
+        Signatures,
+        Annotaitons,
+        Empty
+    }
+}

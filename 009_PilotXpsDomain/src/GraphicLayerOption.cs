@@ -1,0 +1,10 @@
+namespace Pilot.Xps.Domain
+{
+    public enum GraphicLayerOption
+    {
+        InjectFloatingRelatable,
+        ForceInject,
+        KeepAllAsFloating,
+        LoseGraphicLayers
+    }
+}
