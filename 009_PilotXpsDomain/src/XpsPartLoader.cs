@@ -6,7 +6,7 @@ using System.Windows.Xps.Packaging;
 using Welletec.Pilot.Common;
 using Welletec.Pilot.DataClasses;
 using Pilot.Xps.Domain.Annotations;
-using Pilot.Xps.Domain.Annotations.AnnotationSerializers;
+using static Pilot.Xps.Domain.Annotations.AnnotationSerializers;
 using Pilot.Xps.Domain.Context;
 using Pilot.Xps.Domain.GraphicLayer;
 using Pilot.Xps.Domain.Signatures;
