@@ -6,7 +6,7 @@ using System.Windows.Annotations;
 
 namespace Pilot.Xps.Domain.Annotations
 {
-    class AnnotationsHelper
+    static class AnnotationsHelper
     {
         public const string XMLNS = "http://schemas.microsoft.com/windows/annotations/2003/11/base";
         /// <summary>
@@ -35,7 +35,7 @@ namespace Pilot.Xps.Domain.Annotations
         /// изменения аннотации, т.к. microsoft некорректно вычисляет при сериализации.
         /// </summary>
         /// <param name="annotation">Аннотация</param>
-        public static void ChangeMicrosoftModificationTime(Annotation annotation)
+        public static void ChangeMicrosoftModificationTime(this Annotation annotation)
         {
             ModifiedField?.SetValue(annotation, GetModifyDateFromAnnotation(annotation));
         }
