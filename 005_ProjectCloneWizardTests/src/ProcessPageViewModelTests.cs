@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Threading;
 using System.Threading.Tasks;
 using Welletec.Pilot.SDK;
-using Welletec.Pilot.SDK.Controls.ObjectCardView;
 using Welletec.Pilot.SDK.Extensions;
 using Moq;
 using NUnit.Framework;
@@ -23,6 +22,16 @@ namespace ProjectCloneWizard.Tests
         private Mock<IObjectsRepository> _objectRepositoryMock;
         private Mock<IFileProvider> _fileProviderMock;
         private Mock<IObjectBuilder> _objectBuilder;
+
+        [SetUp]
+        public void SetUp()
+        {
+            _dataObjectServiceMock = new Mock<IDataObjectService>();
+            _objectModifierMock = new Mock<IObjectModifier>();
+            _objectRepositoryMock = new Mock<IObjectsRepository>();
+            _fileProviderMock = new Mock<IFileProvider>();
+            _objectBuilder = new Mock<IObjectBuilder>();
+        }
 
         [Test]
         public async Task should_call_apply_once()

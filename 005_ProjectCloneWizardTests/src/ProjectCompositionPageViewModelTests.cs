@@ -5,7 +5,6 @@ using Moq;
 using NUnit.Framework;
 using ProjectCloneWizard.Common;
 using ProjectCloneWizard.Data;
-using ProjectCloneWizard.Data.Impl;
 using ProjectCloneWizard.ObjectsTree;
 using ProjectCloneWizard.ViewModels;
 
@@ -21,6 +20,14 @@ namespace ProjectCloneWizard.Tests
         private Mock<IDataObjectServiceFactory> _dataObjectServiceFactoryMock;
 
         #endregion Fields
+
+        [SetUp]
+        public void SetUp()
+        {
+            _dataObjectServiceMock = TestTools.GetIDataObjectServiceMock();
+            _dataObjectServiceFactoryMock = new Mock<IDataObjectServiceFactory>();
+            _dataObjectServiceFactoryMock.Setup(f => f.GetService()).Returns(_dataObjectServiceMock.Object);
+        }
 
         #region Methods
 

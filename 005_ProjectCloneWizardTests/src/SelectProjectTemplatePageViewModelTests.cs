@@ -17,6 +17,12 @@ namespace ProjectCloneWizard.Tests
     {
         private Mock<IDataObjectService> _dataObjectServiceMock;
 
+        [SetUp]
+        public void SetUp()
+        {
+            _dataObjectServiceMock = TestTools.GetIDataObjectServiceMock();
+        }
+
         [Test]
         public void should_return_correct_values()
         {

@@ -66,6 +66,16 @@ namespace ProjectCloneWizard.Tests
             return typeMock;
         }
 
+        /// <summary>
+        /// A service mock with a real, empty object cache, as the tree view model connects to it.
+        /// </summary>
+        public static Mock<IDataObjectService> GetIDataObjectServiceMock()
+        {
+            var serviceMock = new Mock<IDataObjectService>();
+            serviceMock.Setup(s => s.DataObjects).Returns(new SourceCache<IDataObject, Guid>(x => x.Id).AsObservableCache());
+            return serviceMock;
+        }
+
         public static Mock<IPerson> GetIPersonMock()
         {
             return new Mock<IPerson>();

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
 
 namespace Welletec.Pilot.SDK
@@ -35,6 +36,51 @@ namespace Welletec.Pilot.SDK
         Array
     }
 
+    public enum DataState
+    {
+        Alive,
+        InRecycleBin,
+        DeletedPermanently
+    }
+
+    public enum AccessType
+    {
+        Allow,
+        Deny
+    }
+
+    public enum AccessInheritance
+    {
+        NotInherited,
+        InheritUntilSecret,
+        InheritWholeSubtree
+    }
+
+    public static class SystemObjectIds
+    {
+        public static readonly Guid RootObjectId = new Guid("00000001-0001-0001-0001-000000000001");
+    }
+
+    public interface IAccess
+    {
+        AccessLevel AccessLevel { get; }
+        DateTime ValidThrough { get; }
+        AccessType Type { get; }
+        int[] TypeIds { get; }
+    }
+
+    public interface IAccessRecord
+    {
+        int OrgUnitId { get; }
+        IAccess Access { get; }
+    }
+
+    public interface IOrganisationUnit
+    {
+        int Id { get; }
+        string Title { get; }
+    }
+
     public interface IAttribute
     {
         string Name { get; }
@@ -55,6 +101,7 @@ namespace Welletec.Pilot.SDK
         bool IsMountable { get; }
         bool HasFiles { get; }
         bool IsEcmDocument { get; }
+        byte[] SvgIcon { get; }
         ReadOnlyCollection<int> Children { get; }
         ReadOnlyCollection<IAttribute> Attributes { get; }
     }
@@ -104,25 +151,57 @@ namespace Welletec.Pilot.SDK
         Guid Id { get; }
         Guid ParentId { get; }
         IType Type { get; }
+        DataState State { get; }
+        bool IsSecret { get; }
         IDictionary<string, object> Attributes { get; }
         IFilesSnapshot ActualFileSnapshot { get; }
+        ReadOnlyCollection<IFile> Files { get; }
+        ReadOnlyCollection<Guid> Children { get; }
+        /// <summary>
+        /// The type id of each child.
+        /// </summary>
+        IDictionary<Guid, int> TypesByChildren { get; }
+        ReadOnlyCollection<IAccessRecord> Access2 { get; }
     }
 
     public interface IObjectsRepository
     {
         IPerson GetCurrentPerson();
         IPerson GetPerson(int id);
+        IEnumerable<IPerson> GetPeople();
         AccessLevel GetCurrentAccess(Guid objectId, int personId);
+        IType GetType(int id);
+        IType GetType(string name);
+        IEnumerable<IType> GetTypes();
+        /// <summary>
+        /// Sends each object when it is loaded and again on every change.
+        /// </summary>
+        IObservable<IDataObject> SubscribeObjects(IEnumerable<Guid> ids);
+    }
+
+    public interface IFileProvider
+    {
+        Stream OpenRead(IFile file);
     }
 
     public interface IObjectModifier
     {
         IObjectBuilder Edit(IDataObject obj);
+        IObjectBuilder CreateById(Guid id, Guid parentId, IType type);
         void Apply();
     }
 
     public interface IObjectBuilder
     {
+        IDataObject DataObject { get; }
         IObjectBuilder SetAttribute(string name, string value);
+        IObjectBuilder SetAttribute(string name, long value);
+        IObjectBuilder SetAttribute(string name, double value);
+        IObjectBuilder SetAttribute(string name, decimal value);
+        IObjectBuilder SetAttribute(string name, DateTime value);
+        IObjectBuilder SetCreator(int personId);
+        IObjectBuilder MakeSecret();
+        IObjectBuilder AddAccessRecords(int orgUnitId, AccessLevel accessLevel, DateTime validThrough, AccessInheritance inheritance, AccessType type, params int[] typeIds);
+        IObjectBuilder AddFile(string name, Stream stream, DateTime created, DateTime accessed, DateTime modified);
     }
 }

@@ -1,9 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 using Welletec.Pilot.SDK;
+using Welletec.Pilot.SDK.Extensions;
 using DynamicData;
 using ProjectCloneWizard.Data;
 using DataObject = ProjectCloneWizard.Data.DataObject;
@@ -15,9 +19,9 @@ namespace ProjectCloneWizard.ObjectsTree
         private readonly IObjectsRepository _repository;
         private readonly IChildrenFilter _childrenFilter;
         private readonly CompositeDisposable _cleanUp = new CompositeDisposable();
-        private readonly SourceCache<DataObject, Guid> _dataObjects = new SourceCache<DataObject, Guid>(x => x.Id);
+        private readonly SourceCache<IDataObject, Guid> _dataObjects = new SourceCache<IDataObject, Guid>(x => x.Id);
 
-        public IObservableCache<DataObject, Guid> DataObjects => _dataObjects.AsObservableCache();
+        public IObservableCache<IDataObject, Guid> DataObjects => _dataObjects.AsObservableCache();
 
         public DataObjectService(IObjectsRepository repository, IChildrenFilter childrenFilter)
         {
@@ -30,7 +34,7 @@ namespace ProjectCloneWizard.ObjectsTree
         /// Watches one object. On each update that passes the filter, its children are listed and
         /// requested. isAddParent also puts the object itself into the cache.
         /// </summary>
-        public void Load(Guid id, Action nothingLoaded, bool isAddParent)
+        public void GetElementStructureAsync(Guid id, Action nothingLoaded, bool isAddParent = false)
         {
             // Every call adds a subscription that lives until Dispose, and repeated calls on the
             // same id all stay active.
@@ -50,11 +54,10 @@ namespace ProjectCloneWizard.ObjectsTree
 
                                            if (isAddParent)
                                            {
-                                               var obj = new DataObject(o);
                                                // The cache is keyed by Id, so repeated
                                                // notifications replace the entry instead of
                                                // duplicating it.
-                                               _dataObjects.AddOrUpdate(obj);
+                                               _dataObjects.AddOrUpdate(o);
                                            }
 
                                            Load(children);
@@ -74,11 +77,32 @@ namespace ProjectCloneWizard.ObjectsTree
                                        .SubscribeOnDispatcher(DispatcherPriority.Background)
                                        .Subscribe(o =>
                                        {
-                                           var obj = new DataObject(o);
-                                           _dataObjects.AddOrUpdate(obj);
+                                           _dataObjects.AddOrUpdate(o);
                                        });
 
             _cleanUp.Add(subscribe);
+        }
+
+        /// <summary>
+        /// The whole subtree under parent, level by level, through the same children filter.
+        /// </summary>
+        public async Task<IEnumerable<IDataObject>> GetElementStructureAsync(IDataObject parent)
+        {
+            var result = new List<IDataObject>();
+            var ids = _childrenFilter.ChildrenFilter(parent).ToList();
+            while (ids.Count > 0)
+            {
+                var objects = (await _repository.GetObjectsAsync(ids, CancellationToken.None))
+                    .Where(x => _childrenFilter.Filter(x)).ToList();
+                result.AddRange(objects);
+                ids = objects.SelectMany(x => _childrenFilter.ChildrenFilter(x)).ToList();
+            }
+            return result;
+        }
+
+        public IType GetType(int typeId)
+        {
+            return _repository.GetType(typeId);
         }
 
         public void Dispose()

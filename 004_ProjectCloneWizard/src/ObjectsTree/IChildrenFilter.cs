@@ -5,13 +5,16 @@ using Welletec.Pilot.SDK;
 namespace ProjectCloneWizard.ObjectsTree
 {
 	/// <summary>
+	/// Decides which children get loaded and which objects are shown in a tree.
 	/// ChildrenFilter picks which child ids to request for an object. Filter decides whether a
 	/// received object is kept, and runs before its children are looked up.
 	/// </summary>
 	public interface IChildrenFilter
 	{
+		/// <returns>Возвращает идентификаторы объектов, чьи дочерние объекты необходимо загрузить.</returns>
 		IEnumerable<Guid> ChildrenFilter(IDataObject dataObject);
 
+		/// <returns>Возвращает true в случае, когда объект должен отображаться пользователю.</returns>
 		bool Filter(IDataObject obj);
 	}
 
