@@ -98,13 +98,14 @@ namespace ProjectCloneWizard.ViewModels
         public ObjectsTreeViewModel ObjectsTreeViewModel { get; private set; }
 
         /// <summary>
-        /// Builds the tree once; a later Load keeps it.
+        /// Builds the tree once; a later Load keeps it. Every level is loaded at once, so that all
+        /// that stays checked is copied, expanded or not.
         /// </summary>
         public void Load()
         {
             if (ObjectsTreeViewModel != null)
                 return;
-            ObjectsTreeViewModel = new ObjectsTreeViewModel(_factory.GetService(), false);
+            ObjectsTreeViewModel = new ObjectsTreeViewModel(_factory.GetService(), true);
             ObjectsTreeViewModel.Load(CreationInfo.Template.Id);
             SetNodes(ObjectsTreeViewModel.Nodes);
             NotifyOfPropertyChanged(() => ObjectsTreeViewModel);
