@@ -84,7 +84,6 @@ namespace Welletec.Pilot.SDK
     public interface IAttribute
     {
         string Name { get; }
-        string Title { get; }
         AttributeType Type { get; }
         bool ShowInObjectsExplorer { get; }
         string Configuration { get; }
