@@ -12,12 +12,10 @@ namespace ProjectCloneWizard.Data
     {
         public DataObject(IDataObject source)
         {
-            Id = source.Id;
             Title = source.GetTitle();
             Attributes = source.Attributes;
         }
 
-        public Guid Id { get; }
         public string Title { get; }
         public IDictionary<string, object> Attributes { get; }
     }

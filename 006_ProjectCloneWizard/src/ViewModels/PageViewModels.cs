@@ -219,8 +219,9 @@ namespace ProjectCloneWizard.ViewModels
             {
                 var objectsNodes = Flatten(CreationInfo.ObjectsNodes);
                 var storageNodes = Flatten(CreationInfo.StorageNodes);
-                var checkedIds = new HashSet<Guid>(objectsNodes.Concat(storageNodes).Where(n => n.IsChecked).Select(n => n.Id));
-                var ids = objectsNodes.Concat(storageNodes).Select(n => n.Id).Distinct().ToList();
+                var allNodes = objectsNodes.Concat(storageNodes).ToList();
+                var checkedIds = new HashSet<Guid>(allNodes.Where(n => n.IsChecked).Select(n => n.Id));
+                var ids = allNodes.Select(n => n.Id).Distinct().ToList();
                 var objects = (await AsyncMethodsExtensions.AsyncMethods.GetObjectsAsync(_repository, ids, CancellationToken.None))
                     .Where(o => checkedIds.Contains(o.Id)).ToList();
 
@@ -343,14 +344,11 @@ namespace ProjectCloneWizard.ViewModels
             }
         }
 
-        public bool HasError => CreationInfo.Exception != null;
-
         public void Load()
         {
             Message = CreationInfo.Exception == null
                 ? "Элемент успешно создан."
                 : "Не удалось создать элемент: " + CreationInfo.Exception.Message;
-            NotifyOfPropertyChanged(() => HasError);
         }
 
         public override string GetTitle() => "Готово";

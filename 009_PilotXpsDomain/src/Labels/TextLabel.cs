@@ -32,7 +32,6 @@ namespace Pilot.Xps.Domain.Labels
             Text = Attr(BarcodeLabelsConstants.TEXT) ?? element.Value;
             PageRange = Attr(BarcodeLabelsConstants.TEXT_LABEL_PAGE_RANGE);
             HideIfEmptyValue = Flag(BarcodeLabelsConstants.HIDE_IF_EMPTY_VALUE_ATTRIBUTE);
-            IsFloating = Flag(BarcodeLabelsConstants.FLOATING_ATTRIBUTE);
             KeepWithinPageBounds = Flag(BarcodeLabelsConstants.KEEP_WITHIN_PAGE_BOUNDS_ATTRIBUTE);
             Angle = Number(BarcodeLabelsConstants.ANGLE_ATTRIBUTE, 0);
             FontSize = Number(BarcodeLabelsConstants.FONT_SIZE, 12);
@@ -52,7 +51,6 @@ namespace Pilot.Xps.Domain.Labels
         public string Text { get; set; }
         public string PageRange { get; set; }
         public bool HideIfEmptyValue { get; set; }
-        public bool IsFloating { get; set; }
         public bool KeepWithinPageBounds { get; set; }
         public double Angle { get; set; }
         public double FontSize { get; set; } = 12;
