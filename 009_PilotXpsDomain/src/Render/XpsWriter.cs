@@ -312,6 +312,7 @@ namespace Pilot.Xps.Domain.Render
 
                 //Find 'Pages' folder in .xps path and add text label to every page           
                 List<PackagePart> sourcePages = sourcePackage.GetPages();
+                RotateBarcodeOnPage(ref barcode);
                 for (var i = 0; i < sourcePages.Count; i++)
                 {
                     var sourcePagePart = sourcePages[i];
@@ -338,11 +339,6 @@ namespace Pilot.Xps.Domain.Render
                             }
                         }
 
-                        // The barcode is replaced by reference on every page. Its rotation is
-                        // therefore applied again each time round the loop, and its page index is
-                        // reset to 0 after the first call. That means later pages never match the
-                        // check below.
-                        RotateBarcodeOnPage(ref barcode);
                         //old text_label(ы)
                         var foundedCanvas = allContainers.FirstOrDefault(e => e.Attribute("Name").Value.Equals("text_label"));
 
@@ -960,7 +956,7 @@ namespace Pilot.Xps.Domain.Render
 
         /// <summary>
         /// Bakes the barcode's angle into its RenderTransform, rotating about its translation
-        /// point. The result is passed back as a new tuple with page index 0.
+        /// point. The result is passed back as a new tuple with the same page index.
         /// </summary>
         private static void RotateBarcodeOnPage(ref Tuple<Tuple<string, Uri, Stream, int>, HorizontalAlignment, VerticalAlignment, double> barcode)
         {
@@ -978,7 +974,7 @@ namespace Pilot.Xps.Domain.Render
             barcodeMatrix.RotateAt(barcode.Item4, conv[4], conv[5]);
             barcodeTransform.SetValue(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", barcodeMatrix.M11, barcodeMatrix.M12, barcodeMatrix.M21, barcodeMatrix.M22, barcodeMatrix.OffsetX, barcodeMatrix.OffsetY));
 
-            barcode = new Tuple<Tuple<string, Uri, Stream, int>, HorizontalAlignment, VerticalAlignment, double>(new Tuple<string, Uri, Stream, int>(barcodeXml.ToString(), barcode.Item1.Item2, barcode.Item1.Item3, 0), barcode.Item2, barcode.Item3, barcode.Item4);
+            barcode = new Tuple<Tuple<string, Uri, Stream, int>, HorizontalAlignment, VerticalAlignment, double>(new Tuple<string, Uri, Stream, int>(barcodeXml.ToString(), barcode.Item1.Item2, barcode.Item1.Item3, barcode.Item1.Item4), barcode.Item2, barcode.Item3, barcode.Item4);
 
         }
 

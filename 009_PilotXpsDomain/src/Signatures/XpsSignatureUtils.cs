@@ -5,6 +5,7 @@ using System.IO.Packaging;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Xps.Packaging;
+using System.Xml;
 using Pilot.Xps.Entities;
 
 namespace Pilot.Xps.Domain.Signatures
@@ -22,7 +23,7 @@ namespace Pilot.Xps.Domain.Signatures
         public static Guid GetSignatureId(Package package)
         {
             var signature = new PackageDigitalSignatureManager(package).Signatures.FirstOrDefault();
-            var match = GuidPattern.Match(signature?.Signature?.Id ?? string.Empty);
+            var match = GuidPattern.Match(XmlConvert.DecodeName(signature?.Signature?.Id ?? string.Empty));
             return match.Success ? Guid.Parse(match.Value) : Guid.Empty;
         }
 
@@ -96,7 +97,7 @@ namespace Pilot.Xps.Domain.Signatures
                         if (!package.GetRelationshipsByType(relationship.RelationshipType).Any())
                             package.CreateRelationship(relationship.TargetUri, relationship.TargetMode, relationship.RelationshipType, relationship.Id);
                     }
-                    foreach (var part in source.GetParts().Where(p => p.Uri.OriginalString.StartsWith(SignaturePartsFolder, StringComparison.OrdinalIgnoreCase)))
+                    foreach (var part in source.GetParts().Where(p => p.Uri.OriginalString.StartsWith(SignaturePartsFolder, StringComparison.OrdinalIgnoreCase) && !PackUriHelper.IsRelationshipPartUri(p.Uri)))
                         CopyPart(part, package, r => true);
                 }
             }
