@@ -13,6 +13,7 @@ using ProjectCloneWizard.ObjectsTree;
 using ProjectCloneWizard.ViewModels;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.Extensions;
+using Welletec.Pilot.SDK.ObjectCard;
 
 namespace ProjectCloneWizard.Tests
 {
@@ -101,6 +102,50 @@ namespace ProjectCloneWizard.Tests
             Assert.That(creationInfo.StorageNodes, Is.SameAs(files.ObjectsTreeViewModel.Nodes));
             Assert.That(creationInfo.StorageNodes, Is.Not.SameAs(creationInfo.ObjectsNodes));
             Assert.That(creationInfo.CopyAccessForObjects && creationInfo.CopyAccessForFiles, Is.True);
+        }
+
+        [Test]
+        public async Task After_back_and_another_template_the_wizard_shows_and_copies_that_template_s_children()
+        {
+            var templateA = Object(Guid.Empty);
+            var childOfA = Object(Guid.Empty);
+            childOfA.Setup(o => o.Type).Returns(TestTools.GetITypeMock().Object);
+            AddChild(templateA, childOfA);
+            var templateB = Object(Guid.Empty);
+            var childOfB = Object(Guid.Empty);
+            childOfB.Setup(o => o.Type).Returns(TestTools.GetITypeMock().Object);
+            AddChild(templateB, childOfB);
+            var factory = new Mock<IDataObjectServiceFactory>();
+            factory.Setup(f => f.GetService()).Returns(() =>
+            {
+                var cache = new SourceCache<IDataObject, Guid>(x => x.Id);
+                var service = new Mock<IDataObjectService>();
+                service.Setup(s => s.DataObjects).Returns(cache.AsObservableCache());
+                service.Setup(s => s.GetElementStructureAsync(It.IsAny<Guid>(), It.IsAny<Action>(), It.IsAny<bool>()))
+                    .Callback<Guid, Action, bool>((id, nothingLoaded, isAddParent) => cache.AddOrUpdate(_objects[id].Children.Select(c => _objects[c])));
+                return service.Object;
+            });
+            var creationInfo = new CreationInfo { Parent = TestTools.GetIDataObjectMock(Guid.NewGuid()).Object };
+            var select = new SelectProjectTemplatePageViewModel(creationInfo, TestTools.GetIDataObjectServiceMock().Object);
+            var composition = new ProjectCompositionPageViewModel(creationInfo, factory.Object);
+            var cardProvider = new Mock<IObjectCardControlProvider> { DefaultValue = DefaultValue.Mock };
+            var card = new ProjectCardPageViewModel(creationInfo, cardProvider.Object);
+
+            select.ObjectsTreeViewModel.SelectedItem = TestTools.GetNodeViewModel(templateA, TestTools.GetIDataObjectServiceMock());
+            composition.Load();
+            card.LoadCard();
+            card.LoadCard();
+            select.ObjectsTreeViewModel.SelectedItem = TestTools.GetNodeViewModel(templateB, TestTools.GetIDataObjectServiceMock());
+            composition.Load();
+            card.LoadCard();
+            await new ProcessPageViewModel(creationInfo, _modifier.Object, _repository.Object, Mock.Of<IFileProvider>()).Start();
+
+            Assert.That(composition.ObjectsTreeViewModel.Nodes.Select(n => n.Id), Is.EqualTo(new[] { childOfB.Object.Id }));
+            Assert.That(creationInfo.ObjectsNodes, Is.SameAs(composition.ObjectsTreeViewModel.Nodes));
+            _modifier.Verify(m => m.CreateById(It.IsAny<Guid>(), It.IsAny<Guid>(), childOfB.Object.Type), Times.Once);
+            _modifier.Verify(m => m.CreateById(It.IsAny<Guid>(), It.IsAny<Guid>(), childOfA.Object.Type), Times.Never);
+            cardProvider.Verify(p => p.GetNewObjectCardControl(templateA.Object.Type, It.IsAny<IDictionary<string, object>>()), Times.Once);
+            cardProvider.Verify(p => p.GetNewObjectCardControl(templateB.Object.Type, It.IsAny<IDictionary<string, object>>()), Times.Once);
         }
 
         [Test]

@@ -89,6 +89,7 @@ namespace ProjectCloneWizard.ViewModels
     public abstract class TemplateTreePageViewModel : WizardPageViewModel, IDisposable
     {
         private readonly IDataObjectServiceFactory _factory;
+        private Guid _templateId;
 
         protected TemplateTreePageViewModel(CreationInfo creationInfo, IDataObjectServiceFactory factory) : base(creationInfo)
         {
@@ -98,13 +99,16 @@ namespace ProjectCloneWizard.ViewModels
         public ObjectsTreeViewModel ObjectsTreeViewModel { get; private set; }
 
         /// <summary>
-        /// Builds the tree once; a later Load keeps it. Every level is loaded at once, so that all
-        /// that stays checked is copied, expanded or not.
+        /// Builds the tree of the chosen template; a later Load keeps it while the template is the
+        /// same. Every level is loaded at once, so that all that stays checked is copied, expanded or
+        /// not.
         /// </summary>
         public void Load()
         {
-            if (ObjectsTreeViewModel != null)
+            if (ObjectsTreeViewModel != null && _templateId == CreationInfo.Template.Id)
                 return;
+            ObjectsTreeViewModel?.Dispose();
+            _templateId = CreationInfo.Template.Id;
             ObjectsTreeViewModel = new ObjectsTreeViewModel(_factory.GetService(), true);
             ObjectsTreeViewModel.Load(CreationInfo.Template.Id);
             SetNodes(ObjectsTreeViewModel.Nodes);
@@ -159,6 +163,7 @@ namespace ProjectCloneWizard.ViewModels
     {
         private readonly IObjectCardControlProvider _cardControlProvider;
         private IObjectCardControl _card;
+        private Guid _templateId;
 
         public ProjectCardPageViewModel(CreationInfo creationInfo, IObjectCardControlProvider cardControlProvider) : base(creationInfo)
         {
@@ -167,8 +172,14 @@ namespace ProjectCloneWizard.ViewModels
 
         public object CardView => _card?.View;
 
+        /// <summary>
+        /// Keeps the card, and what the user typed, while the template is the same.
+        /// </summary>
         public void LoadCard()
         {
+            if (_card != null && _templateId == CreationInfo.Template.Id)
+                return;
+            _templateId = CreationInfo.Template.Id;
             _card = _cardControlProvider.GetNewObjectCardControl(CreationInfo.Template.Type, CreationInfo.Template.Attributes);
             NotifyOfPropertyChanged(() => CardView);
         }
