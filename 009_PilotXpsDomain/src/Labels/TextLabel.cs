@@ -1,11 +1,6 @@
-using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using Pilot.Xps.Domain.Tools;
 
 namespace Pilot.Xps.Domain.Labels
 {
@@ -65,53 +60,5 @@ namespace Pilot.Xps.Domain.Labels
         public string RightValue { get; set; }
         public string TopValue { get; set; }
         public string BottomValue { get; set; }
-    }
-
-    /// <summary>
-    /// The text labels of a configuration: the child elements of its root; none for an empty one.
-    /// </summary>
-    public class TextLabelList : IEnumerable<TextLabel>
-    {
-        private readonly List<TextLabel> _labels;
-
-        public TextLabelList(string config)
-        {
-            _labels = string.IsNullOrEmpty(config)
-                ? new List<TextLabel>()
-                : XElement.Parse(config).Elements().Select(e => new TextLabel(e.ToString())).ToList();
-        }
-
-        public IEnumerator<TextLabel> GetEnumerator() => _labels.GetEnumerator();
-
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-    }
-
-    public class BarcodeDescription
-    {
-        public double Angle { get; set; }
-        public string PageRange { get; set; }
-        public double Scale { get; set; }
-        public HorizontalAlignment HorizontalAlignment { get; set; }
-        public VerticalAlignment VerticalAlignment { get; set; }
-        public System.Windows.Controls.TextBlock TextBlock { get; set; }
-        public System.Windows.Shapes.Path Barcode { get; set; }
-        public string BarcodeOffsetX { get; set; }
-        public string BarcodeOffsetY { get; set; }
-        public bool IsFloating { get; set; }
-    }
-
-    /// <summary>
-    /// Which parts of the fixed document the labels and the barcode were added to; kept in the
-    /// package as /FixedDocInfo.xml.
-    /// </summary>
-    public class FixedDocInfo
-    {
-        public List<FixedDocContent> FixedDocContents { get; set; }
-    }
-
-    public class FixedDocContent
-    {
-        public string Name { get; set; }
-        public List<int> Pages { get; set; }
     }
 }
