@@ -1,0 +1,10 @@
+namespace Pilot.Xps.Entities
+{
+    public enum SignResult
+    {
+        SignedSuccessfully,
+        ObjectHasNoSignatures,
+        InvalidSignature,
+        SignatureNotMerged
+    }
+}
