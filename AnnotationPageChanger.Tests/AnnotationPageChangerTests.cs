@@ -127,9 +127,16 @@ namespace AnnotationPageChanger.Tests
             Assert.That(Offered(context), Is.False);
         }
 
-        [Test]
-        public void The_next_click_moves_the_remark_to_the_clicked_page()
+        [TestCase(false)]
+        [TestCase(true)]
+        public void The_next_click_moves_the_remark_to_the_clicked_page(bool viewedVersionHasEntry)
         {
+            var entries = (List<XpsAnnotation>)Serializer.Deserialize(new StringReader((string)_attributes["annotation"]));
+            if (viewedVersionHasEntry)
+            {
+                entries.Add(new XpsAnnotation { Kind = "TextNote", PageNumber = 2, PositionX = 7, PositionY = 8, Version = Version, Data = "text" });
+                _attributes["annotation"] = Xml(entries.ToArray());
+            }
             _changer.OnMenuItemClick("changeAnnotationPage", Selection(_remark.Object));
             _viewer.Verify(v => v.SubscribeLeftMouseClick(_changer));
 
@@ -139,7 +146,7 @@ namespace AnnotationPageChanger.Tests
             _modifier.Verify(m => m.Apply(), Times.Once);
             _viewer.Verify(v => v.UnsubscribeLeftMouseClick(_changer));
             var saved = (List<XpsAnnotation>)Serializer.Deserialize(new StringReader(_savedXml));
-            Assert.That(saved.Count, Is.EqualTo(2));
+            Assert.That(saved.Count, Is.EqualTo(viewedVersionHasEntry ? entries.Count : entries.Count + 1));
             var moved = saved.Single(a => a.Version == Version);
             Assert.That(new object[] { moved.Kind, moved.PageNumber, moved.PositionX, moved.PositionY, moved.Data },
                 Is.EqualTo(new object[] { "TextNote", 3, 100.0, 200.0, "text" }));
