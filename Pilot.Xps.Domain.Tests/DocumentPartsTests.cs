@@ -46,6 +46,13 @@ namespace Pilot.Xps.Domain.Tests
         }
 
         [Test]
+        public void An_open_range_is_valid_with_no_max_page()
+        {
+            Assert.That(PagesPrintOrder.Validate("5-"), Is.True);
+            Assert.That(PagesPrintOrder.Validate("0"), Is.False);
+        }
+
+        [Test]
         public void Placeholders_are_filled_from_the_attributes()
         {
             var attributes = new Dictionary<string, object> { { "Code", "A-1" }, { "date", new DateTime(2026, 3, 4) }, { "sheet", 2.5 } };

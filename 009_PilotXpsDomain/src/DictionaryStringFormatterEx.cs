@@ -86,7 +86,7 @@ namespace Pilot.Xps.Domain
                 }
                 else
                 {
-                    result.Replace(pattern, key.ToString());
+                    result.Replace(pattern, key?.ToString());
                 }
             }
             return result.ToString();
@@ -116,7 +116,7 @@ namespace Pilot.Xps.Domain
 
                 var pattern = String.Format("{{{0}}}", replace);
 
-                result.Replace(pattern, key.ToString());
+                result.Replace(pattern, key?.ToString());
             }
             return result.ToString();
         }

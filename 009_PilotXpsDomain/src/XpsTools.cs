@@ -121,7 +121,7 @@ namespace Pilot.Xps.Domain
             {
                 // Setting Value to empty on an empty element gives it an explicit start and end
                 // tag, so the serialized XML is never self-closing.
-                if (string.IsNullOrEmpty(labelTextBlock.Value)) labelTextBlock.Value = string.Empty;
+                if (labelTextBlock.IsEmpty) labelTextBlock.Value = string.Empty;
                 var textModel = new TextLabel(labelTextBlock.ToString());
                 var textBlock = BarcodeLabelsDrawer.DrawTextBlock(textModel);
                 barcode.TextBlock = textBlock;
@@ -130,7 +130,7 @@ namespace Pilot.Xps.Domain
             var labelPath = customBarcodeParameters.Elements("Path").FirstOrDefault();
             if (labelPath != null)
             {
-                if (string.IsNullOrEmpty(labelPath.Value)) labelPath.Value = string.Empty;
+                if (labelPath.IsEmpty) labelPath.Value = string.Empty;
                 // Unparsable path markup leaves Barcode null, and the offsets below are still read
                 // from the attributes.
                 var path = ParsePathToObject(labelPath.ToString());

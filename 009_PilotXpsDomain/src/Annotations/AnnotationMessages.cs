@@ -62,8 +62,7 @@ namespace Pilot.Xps.Domain.Annotations
                 hashCode = (hashCode * 397) ^ Id.GetHashCode();
                 hashCode = (hashCode * 397) ^ AnnotationId.GetHashCode();
                 hashCode = (hashCode * 397) ^ AuthorUserId.GetHashCode();
-                // A non-null Status must carry a non-null StatusName, or hashing throws.
-                hashCode = (hashCode * 397) ^ (Status != null ? Status.StatusName.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Status == null || Status.StatusName == null ? 0 : Status.StatusName.GetHashCode());
                 hashCode = (hashCode * 397) ^ (Status == null || Status.IconString == null ? 0 : Status.IconString.GetHashCode());
                 return hashCode;
             }

@@ -46,7 +46,7 @@ namespace Pilot.Xps.Domain.CertificateStorage
             foreach (var item in certificates.Cast<X509Certificate2>().Where(cer => cer.HasPrivateKey))
             {
                 string subjectEmail = item.GetNameInfo(X509NameType.EmailName, false);
-                if (subjectEmail == null)
+                if (string.IsNullOrEmpty(subjectEmail))
                     continue;
                 dictionary[subjectEmail] = item;
             }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
@@ -35,6 +36,7 @@ namespace Pilot.Xps.Domain.GraphicLayer
             {
                 FrameworkElement value = null;
                 var xElement = XElement.Parse(uiElement);
+                if (!IsSafe(xElement)) return null;
                 uiElement = xElement.ToString();
                 var namespaceManager = new XmlNamespaceManager(new NameTable());
                 namespaceManager.AddNamespace(string.Empty, "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
@@ -48,6 +50,20 @@ namespace Pilot.Xps.Domain.GraphicLayer
                 return null;
             }
         }
+
+        /// <summary>
+        /// The markup is stored by other users: it may name no types but WPF's and those of the System
+        /// namespace, call no method and load no further markup.
+        /// </summary>
+        private static bool IsSafe(XElement root)
+        {
+            return root.DescendantsAndSelf().All(e => !ForbiddenNames.Contains(e.Name.LocalName) && e.Attributes().All(a =>
+                !ForbiddenNames.Contains(a.Name.LocalName) && (!a.IsNamespaceDeclaration || AllowedNamespaces.Contains(a.Value)) &&
+                !(a.Name.LocalName == "Source" && e.Name.LocalName == "ResourceDictionary")));
+        }
+
+        private static readonly string[] AllowedNamespaces = { "http://schemas.microsoft.com/winfx/2006/xaml/presentation", "http://schemas.microsoft.com/winfx/2006/xaml", "clr-namespace:System;assembly=mscorlib" };
+        private static readonly string[] ForbiddenNames = { "ObjectDataProvider", "Frame", "ResourceDictionary.Source", "FactoryMethod", "Arguments" };
 
         private BitmapImage CreateBitmapFromStream(Stream stream)
         {

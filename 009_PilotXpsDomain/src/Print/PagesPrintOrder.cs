@@ -72,9 +72,14 @@ namespace Pilot.Xps.Domain.Print
             return pages.ToArray();
         }
 
+        /// <summary>
+        /// With no max page, the largest number in the text stands in for it: pages past that number
+        /// can't change the result, and an open range such as "5-" ends there.
+        /// </summary>
         public static bool Validate(string text)
         {
-            return Validate(text, int.MaxValue);
+            var numbers = (text ?? "").Split(',', '-').Select(part => int.TryParse(part, out var number) ? number : 1);
+            return Validate(text, Math.Max(1, numbers.Max()));
         }
 
         public static bool Validate(string text, int maxPage)

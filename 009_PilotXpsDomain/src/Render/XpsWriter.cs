@@ -76,10 +76,9 @@ namespace Pilot.Xps.Domain.Render
                     var sourcePagePart = GetSourcePagePart(sourcePackage, graphicLayerElements[0].PageNumber);
                     if (sourcePagePart == null)
                     {
-                        // A page that cannot be found stops all further processing. Pages already
-                        // written stay in the result, and the stream is returned without being
-                        // rewound to zero.
-                        return resultStream;
+                        // A page that cannot be found is skipped; the other pages still get their
+                        // elements.
+                        continue;
                     }
 
 
@@ -148,8 +147,9 @@ namespace Pilot.Xps.Domain.Render
                                 mimeType = "image/jpeg";
                                 break;
                             default:
-                                // Any image other than PNG or JPEG aborts the whole injection.
-                                // Temp files not yet copied are left on disk.
+                                // Any image other than PNG or JPEG aborts the whole injection, and
+                                // the group's temp files are removed first.
+                                imagesFiles.ForEach(file => File.Delete(file.Uri));
                                 throw new BadImageFormatException("Unknown image type");
                         }
 
@@ -511,9 +511,8 @@ namespace Pilot.Xps.Domain.Render
                         offsetX = pageWidth - offsetX - newWidth;
                         break;
                     case HorizontalAlignment.Center:
-                        // Center adds the offset to the page middle. The image's own width is not
-                        // subtracted, so its left edge, not its centre, lands there.
-                        offsetX = pageWidth / 2 + offsetX;
+                        // Center adds the offset to the page middle, where the image's centre lands.
+                        offsetX = pageWidth / 2 + offsetX - newWidth / 2;
                         break;
                     case HorizontalAlignment.Left:
                     case HorizontalAlignment.Stretch:
@@ -526,7 +525,7 @@ namespace Pilot.Xps.Domain.Render
                         offsetY = pageHeight - offsetY - newHeight;
                         break;
                     case VerticalAlignment.Center:
-                        offsetY = pageHeight / 2 + offsetY;
+                        offsetY = pageHeight / 2 + offsetY - newHeight / 2;
                         break;
                     case VerticalAlignment.Top:
                     case VerticalAlignment.Stretch:
@@ -602,11 +601,10 @@ namespace Pilot.Xps.Domain.Render
 
                     var pageToRotateName = pageToRotate.Attribute("Source").Value;
 
-                    var parts = pages.Where(p => p.Uri.OriginalString.EndsWith(pageToRotateName)).ToList();
-                    // Picks the match by the index of the fixed document, so several documents
+                    // The page's Source is resolved against its fixed document, so several documents
                     // whose pages share a file name resolve to the page of the current document.
-                    // This assumes at least docCounter + 1 parts end with that name.
-                    var sourcePagePart = parts[docCounter];
+                    var pageUri = PackUriHelper.ResolvePartUri(docPart.Uri, new Uri(pageToRotateName, UriKind.Relative));
+                    var sourcePagePart = pages.FirstOrDefault(p => PackUriHelper.ComparePartUri(p.Uri, pageUri) == 0);
 
                     if (sourcePagePart == null)
                         throw new Exception($"Page {pageNumber + 1} not found");
@@ -886,7 +884,8 @@ namespace Pilot.Xps.Domain.Render
 
                             // A page whose file cannot be found is skipped, so the list can be
                             // shorter than the page count and its indexes can shift.
-                            var sourcePagePart = pages.Where(p => p.Uri.OriginalString.EndsWith(pageSourceName)).ToList().FirstOrDefault();
+                            var pageUri = PackUriHelper.ResolvePartUri(docPart.Uri, new Uri(pageSourceName, UriKind.Relative));
+                            var sourcePagePart = pages.FirstOrDefault(p => PackUriHelper.ComparePartUri(p.Uri, pageUri) == 0);
                             if (sourcePagePart == null)
                                 continue;
 

@@ -50,6 +50,8 @@ namespace Pilot.Xps.Domain.Signatures
 				return null;
 
 			INOrganisationUnit orgUnit = _backend.GetOrganisationUnit(signatureObject.PositionId);
+			if (orgUnit == null || orgUnit.Equals(DOrganisationUnit.Null))
+				return null;
 			
 			// The signer id combines this database's id with the org unit id, so equal unit ids
 			// from different databases give different Guids.
@@ -67,6 +69,8 @@ namespace Pilot.Xps.Domain.Signatures
 				return null;
 
 			INOrganisationUnit orgUnit = _backend.GetOrganisationUnit(signatureObject.PositionId);
+			if (orgUnit == null || orgUnit.Equals(DOrganisationUnit.Null))
+				return null;
 			
 			return XpsSignatureUtils.Id2Guid(_backend.GetDatabaseId(), orgUnit.Id);
 		}

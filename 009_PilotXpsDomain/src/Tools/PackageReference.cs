@@ -17,8 +17,8 @@ namespace Pilot.Xps.Domain.Tools
         /// </summary>
         public PackageReference(Package package, Uri uri)
         {
-            _uri = uri;
             PackageStore.AddPackage(uri, package);
+            _uri = uri;
         }
 
         /// <summary>
@@ -37,7 +37,8 @@ namespace Pilot.Xps.Domain.Tools
 
         private void ReleasePackage()
         {
-            PackageStore.RemovePackage(_uri);
+            if (_uri != null)
+                PackageStore.RemovePackage(_uri);
         }
     }
 }
