@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Newtonsoft.Json;
 using NUnit.Framework;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
 using Org.BouncyCastle.Crypto;
@@ -12,6 +15,7 @@ using Org.BouncyCastle.Crypto.Operators;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Math;
 using Org.BouncyCastle.Security;
+using Org.BouncyCastle.Tsp;
 using Org.BouncyCastle.Utilities.Collections;
 using Org.BouncyCastle.X509;
 using PdfSharp.Drawing;
@@ -74,7 +78,7 @@ namespace PdfStamper.Tests
             return stream.ToArray();
         }
 
-        private static byte[] MakeSignature(string subject)
+        private static byte[] MakeSignature(string subject, bool timestamped = false)
         {
             var keyGenerator = new RsaKeyPairGenerator();
             keyGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 1024));
@@ -91,7 +95,19 @@ namespace PdfStamper.Tests
             var generator = new CmsSignedDataGenerator();
             generator.AddSigner(keys.Private, certificate, CmsSignedGenerator.DigestSha256);
             generator.AddCertificates(CollectionUtilities.CreateStore(new List<X509Certificate> { certificate }));
-            return generator.Generate(new CmsProcessableByteArray(new byte[] { 1, 2, 3 }), false).GetEncoded();
+            var signed = generator.Generate(new CmsProcessableByteArray(new byte[] { 1, 2, 3 }), false);
+            if (!timestamped)
+                return signed.GetEncoded();
+
+            // A timestamp token as a time-stamping authority issues it, with no unsigned attributes of its own.
+            certificateGenerator.AddExtension(X509Extensions.ExtendedKeyUsage, true, new ExtendedKeyUsage(KeyPurposeID.id_kp_timeStamping));
+            var tsaCertificate = certificateGenerator.Generate(new Asn1SignatureFactory("SHA256WithRSA", keys.Private));
+            var signer = signed.GetSignerInfos().GetSigners().Single();
+            var request = new TimeStampRequestGenerator().Generate(TspAlgorithms.Sha256, DigestUtilities.CalculateDigest("SHA256", signer.GetSignature()));
+            var token = new TimeStampTokenGenerator(keys.Private, tsaCertificate, TspAlgorithms.Sha256, "1.2.3").Generate(request, BigInteger.One, DateTime.UtcNow);
+            var attribute = new Org.BouncyCastle.Asn1.Cms.Attribute(PkcsObjectIdentifiers.IdAASignatureTimeStampToken, new DerSet(Asn1Object.FromByteArray(token.GetEncoded())));
+            var stamped = SignerInformation.ReplaceUnsignedAttributes(signer, new Org.BouncyCastle.Asn1.Cms.AttributeTable(new Asn1EncodableVector(attribute)));
+            return CmsSignedData.ReplaceSigners(signed, new SignerInformationStore(stamped)).GetEncoded();
         }
 
         private PdfDocument Stamp(PdfStamperMode mode)
@@ -136,6 +152,14 @@ namespace PdfStamper.Tests
             Assert.That(stamp.Elements.GetString("/NM"), Is.EqualTo(_signId));
             Assert.That(stamp.Elements.GetDictionary("/AP").Elements.ContainsKey("/N"), Is.True);
             Assert.That(Annotations(pdf.Pages[0]), Is.Empty);
+        }
+
+        [Test]
+        public void A_timestamped_signature_is_stamped()
+        {
+            File.WriteAllText(_documentFolder.FilePath(Guid.Parse(_signId)), Convert.ToBase64String(MakeSignature("Иванов И. И.", true)));
+
+            Assert.That(Annotations(Stamp(PdfStamperMode.Metadata).Pages[1]).Count(), Is.EqualTo(1));
         }
 
         [Test]
@@ -198,6 +222,26 @@ namespace PdfStamper.Tests
             var stream = new MemoryStream(original);
             _stamper.AddStamps(stream, PdfStamperMode.Content, Context());
             Assert.That(stream.ToArray(), Is.EqualTo(original));
+        }
+
+        [Test]
+        public void A_stamped_document_shorter_than_its_original_leaves_no_old_bytes()
+        {
+            // A long comment before the cross-reference table, which the stamped output drops.
+            var text = Encoding.Latin1.GetString(MakePdf(2));
+            var xref = text.LastIndexOf("xref\n0 ");
+            var padding = "%" + new string('x', 60000) + "\n";
+            var startxref = text.LastIndexOf("startxref\n") + "startxref\n".Length;
+            var original = Encoding.Latin1.GetBytes(text[..xref] + padding + text[xref..startxref] + (xref + padding.Length) + "\n%%EOF\n");
+            var stream = new MemoryStream();
+            stream.Write(original);
+            stream.Position = 0;
+
+            _stamper.AddStamps(stream, PdfStamperMode.Metadata, Context());
+
+            Assert.That(stream.Length, Is.LessThan(original.Length));
+            stream.Position = 0;
+            Assert.That(Annotations(PdfReader.Open(stream, PdfDocumentOpenMode.Import).Pages[1]).Count(), Is.EqualTo(1));
         }
     }
 }

@@ -45,7 +45,7 @@ namespace PdfStamper
 
         public XSize GetPageSize(int pageNumber)
         {
-            if (_document.Pages.Count < pageNumber - 1)
+            if (pageNumber >= _document.Pages.Count)
                 throw new ArgumentOutOfRangeException(nameof(pageNumber));
 
             var height = _document.Pages[pageNumber].Height;
@@ -55,8 +55,9 @@ namespace PdfStamper
 
         public void SaveStamps()
         {
-            // Saving writes from the current position and does not truncate the stream, so if the
-            // output is shorter than the input, old trailing bytes remain.
+            // The document was read whole when opened, so the stream is emptied first and no old
+            // trailing bytes remain after the output.
+            _documentStream.SetLength(0);
             _document.Save(_documentStream, false);
         }
         

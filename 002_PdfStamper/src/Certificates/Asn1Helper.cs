@@ -41,7 +41,7 @@ namespace PdfStamper.Certificates
         {
             // The certificate is taken from the certificate-values attribute in the token's
             // unsigned attributes, and not from the token's own certificate store.
-            var certAttribute = token.UnsignedAttributes.GetAll(PkcsObjectIdentifiers.IdAAEtsCertValues);
+            var certAttribute = token.UnsignedAttributes?.GetAll(PkcsObjectIdentifiers.IdAAEtsCertValues);
 
             if (certAttribute == null)
             {
