@@ -143,7 +143,7 @@ namespace ProjectCloneWizard.ObjectCardView
             get
             {
                 var dValue = DValue.GetDValue(Value);
-                return !_originalValue.Equals(dValue);
+                return !Equals(_originalValue, dValue);
             }
         }
 

@@ -49,9 +49,8 @@ namespace ProjectCloneWizard.ObjectCardView
                 return;
             }
 
-            // Only the full Environment.NewLine sequence is replaced, so a lone "\n" or "\r" stays
-            // in the text.
-            text = text.Replace(Environment.NewLine, " ");
+            // Environment.NewLine becomes one space, and so does a lone "\n" or "\r".
+            text = text.Replace(Environment.NewLine, " ").Replace('\n', ' ').Replace('\r', ' ');
             var data = new DataObject();
             data.SetData(ToDataFormats(dataFormat), text);
             // The replacement data object carries only the chosen text format; other formats from

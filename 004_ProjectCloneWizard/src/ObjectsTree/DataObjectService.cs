@@ -37,7 +37,9 @@ namespace ProjectCloneWizard.ObjectsTree
         public void GetElementStructureAsync(Guid id, Action nothingLoaded, bool isAddParent = false)
         {
             // Every call adds a subscription that lives until Dispose, and repeated calls on the
-            // same id all stay active.
+            // same id all stay active. Each update's children subscription replaces the one before.
+            var childrenSubscription = new SerialDisposable();
+            _cleanUp.Add(childrenSubscription);
             var subscribe = _repository.SubscribeObjects(new[] { id })
                                        .Where(x => _childrenFilter.Filter(x))
                                        .SubscribeOnDispatcher(DispatcherPriority.Background)
@@ -60,17 +62,17 @@ namespace ProjectCloneWizard.ObjectsTree
                                                _dataObjects.AddOrUpdate(o);
                                            }
 
-                                           Load(children);
+                                           childrenSubscription.Disposable = Load(children);
                                        });
 
             _cleanUp.Add(subscribe);
         }
 
         /// <summary>
-        /// Adds each requested child that passes the filter, and keeps updating it for as long as
-        /// the service lives.
+        /// Adds each requested child that passes the filter, and keeps updating it until the
+        /// returned subscription is disposed.
         /// </summary>
-        private void Load(System.Collections.Generic.IEnumerable<Guid> ids)
+        private IDisposable Load(System.Collections.Generic.IEnumerable<Guid> ids)
         {
             var subscribe = _repository.SubscribeObjects(ids)
                                        .Where(x => _childrenFilter.Filter(x))
@@ -80,7 +82,7 @@ namespace ProjectCloneWizard.ObjectsTree
                                            _dataObjects.AddOrUpdate(o);
                                        });
 
-            _cleanUp.Add(subscribe);
+            return subscribe;
         }
 
         /// <summary>
