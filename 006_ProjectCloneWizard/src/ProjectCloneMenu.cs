@@ -59,8 +59,15 @@ namespace ProjectCloneWizard
             {
                 var selected = context.SelectedObjects.First();
                 // A null target copies the structure next to the source.
-                var id = await _copyStructureService.CopyStructure(selected, null);
-                _tabServiceProvider.ShowElement(id);
+                try
+                {
+                    var id = await _copyStructureService.CopyStructure(selected, null);
+                    _tabServiceProvider.ShowElement(id);
+                }
+                catch (Exception e)
+                {
+                    ShowCopyError(e);
+                }
             }
             if (name == "CopyStructureCommand")
             {
@@ -73,9 +80,21 @@ namespace ProjectCloneWizard
                 // disabled while none is stored.
                 var objectToCopy = _copyStructureService.GetElementToCopy();
                 var selected = context.SelectedObjects.First();
-                var id = await _copyStructureService.CopyStructure(objectToCopy, selected);
-                _tabServiceProvider.ShowElement(id);
+                try
+                {
+                    var id = await _copyStructureService.CopyStructure(objectToCopy, selected);
+                    _tabServiceProvider.ShowElement(id);
+                }
+                catch (Exception e)
+                {
+                    ShowCopyError(e);
+                }
             }
+        }
+
+        private static void ShowCopyError(Exception e)
+        {
+            System.Windows.MessageBox.Show("Не удалось скопировать структуру: " + e.Message);
         }
 
 

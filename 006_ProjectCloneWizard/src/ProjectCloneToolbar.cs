@@ -54,7 +54,7 @@ namespace ProjectCloneWizard
         }
 
         /// <summary>
-        /// async void as a click handler; an exception from CopyStructure is not caught here.
+        /// async void as a click handler; a failed CopyStructure is reported in a message box.
         /// </summary>
         public async void OnToolbarItemClick(string name, ObjectsViewContext context)
         {
@@ -67,8 +67,15 @@ namespace ProjectCloneWizard
             {
                 var selected = context.SelectedObjects.First();
                 // A null target copies the structure in place, next to the source.
-                var id = await _copyStructureService.CopyStructure(selected, null);
-                _tabServiceProvider.ShowElement(id);
+                try
+                {
+                    var id = await _copyStructureService.CopyStructure(selected, null);
+                    _tabServiceProvider.ShowElement(id);
+                }
+                catch (Exception e)
+                {
+                    ShowCopyError(e);
+                }
             }
             if (name == "CopyStructureCommand")
             {
@@ -81,9 +88,21 @@ namespace ProjectCloneWizard
                 // button is disabled while none is stored.
                 var objectToCopy = _copyStructureService.GetElementToCopy();
                 var selected = context.SelectedObjects.First();
-                var id = await _copyStructureService.CopyStructure(objectToCopy, selected);
-                _tabServiceProvider.ShowElement(id);
+                try
+                {
+                    var id = await _copyStructureService.CopyStructure(objectToCopy, selected);
+                    _tabServiceProvider.ShowElement(id);
+                }
+                catch (Exception e)
+                {
+                    ShowCopyError(e);
+                }
             }
+        }
+
+        private static void ShowCopyError(Exception e)
+        {
+            System.Windows.MessageBox.Show("Не удалось скопировать структуру: " + e.Message);
         }
 
         public override void OnSubmenuRequested(IToolbarBuilder builder)

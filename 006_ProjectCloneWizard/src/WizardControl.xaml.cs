@@ -35,6 +35,12 @@ namespace ProjectCloneWizard
         /// </summary>
         private void NavigationServiceOnNavigated(object sender, NavigationEventArgs e)
         {
+            // The page left behind stops driving the buttons and the navigation.
+            if (_navService != null)
+            {
+                _navService.UpdateState -= NavServiceOnUpdateState;
+                _navService.NavigateNext -= NavServiceOnNavigateNext;
+            }
             _navService = GetNavigationService();
             BackButton.IsEnabled = Frame.CanGoBack;
             if (_navService != null)
@@ -47,8 +53,8 @@ namespace ProjectCloneWizard
 
             if (_navService != null)
             {
-                // Handlers are added on each navigation and never removed, so returning to a page
-                // subscribes again.
+                // Only the current page is subscribed; its handlers go when the next navigation
+                // leaves it.
                 _navService.UpdateState += NavServiceOnUpdateState;
                 _navService.NavigateNext += NavServiceOnNavigateNext;
             }

@@ -4,6 +4,7 @@ using ProjectCloneWizard.ObjectsTree;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
+using System.Linq;
 using Welletec.Pilot.SDK;
 using Welletec.Pilot.SDK.ObjectCard;
 using Welletec.Pilot.Theme;
@@ -58,8 +59,8 @@ namespace ProjectCloneWizard.Common
         }
 
         /// <summary>
-        /// Does nothing for a null selection. Each call replaces the shared creation info, so only
-        /// the last opened wizard is tracked.
+        /// Does nothing for a null selection. Each window keeps the creation info and the disposables
+        /// of its own wizard.
         /// </summary>
         public void ShowWizardDialog(IDataObject selected)
         {
@@ -94,26 +95,28 @@ namespace ProjectCloneWizard.Common
             };
             // The window is shown non-modally, so the result and cleanup are handled on closing
             // instead of after Show returns.
-            dialog.Closing += DialogOnClosing;
+            var creationInfo = this._creationInfo;
+            var disposables = this._disposables.ToList();
+            this._disposables.Clear();
+            dialog.Closing += (sender, args) => DialogOnClosing(sender, creationInfo, disposables);
             dialog.Show();
         }
 
-        private void DialogOnClosing(object sender, CancelEventArgs cancelEventArgs)
+        private void DialogOnClosing(object sender, CreationInfo creationInfo, List<IDisposable> disposables)
         {
             var window = (PureWindow)sender;
             var wasOperationSuccess = (bool)window.GetValue(WindowExtensions.CloseNonModalWindowResultProperty);
             // Opens the created object only when an id was set, no exception was recorded and the
             // window reported success.
-            if (this._creationInfo.ObjectIdToShow != default(Guid)
-                && this._creationInfo.Exception == null
+            if (creationInfo.ObjectIdToShow != default(Guid)
+                && creationInfo.Exception == null
                 && wasOperationSuccess)
             {
-                this._tabServiceProvider.ShowElement(this._creationInfo.ObjectIdToShow);
+                this._tabServiceProvider.ShowElement(creationInfo.ObjectIdToShow);
             }
 
-            // Disposes the data services and page view models. The list is never cleared, so a
-            // second wizard would dispose these again.
-            foreach (var disposable in this._disposables)
+            // Disposes this wizard's data services and page view models.
+            foreach (var disposable in disposables)
             {
                 disposable?.Dispose();
             }
