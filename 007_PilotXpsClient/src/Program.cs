@@ -50,11 +50,12 @@ namespace Pilot.Xps.Client
             // Guid.Parse throws on a malformed id, ending the program before any server call.
             var documentId = Guid.Parse(args[1]);
             var path = args[2];
-            // An existing file is removed first so the written XPS never mixes with old content.
-            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
 
             var serviceApi = repository.GetServerCommandProxy<IXpsServiceApi>(XpsServerConstants.XpsServiceName);
             var result = serviceApi.MergeXpsDocument(documentId);
+            // An existing file is removed only once the merged XPS has arrived, so the written XPS
+            // never mixes with old content and a failed merge leaves the file as it was.
+            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
             System.IO.File.WriteAllBytes(path, result);
         }
         private static void RunSignCommand(string[] args, IRepository repository)
