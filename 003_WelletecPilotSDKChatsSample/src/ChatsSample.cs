@@ -21,6 +21,8 @@ namespace Welletec.Pilot.SDK.ChatsSample
         private const string OPEN_CHATS_COMMAND = "OpenChatsCommand";
         private MessagesViewModel _viewModel;
         private List<IChatInfo> _loadedChats;
+        private IDisposable _chatsSubscription;
+        private IDisposable _messagesSubscription;
 
         [ImportingConstructor]
         public ChatsSample(IMessagesRepository repository, IObjectsRepository objRepository, ITabServiceProvider tabServiceProvider)
@@ -82,9 +84,12 @@ namespace Welletec.Pilot.SDK.ChatsSample
 
             chatsView.DataContext = _viewModel;
             // Subscribed only after _viewModel is set, so the null check in OnNext lets updates
-            // through only once the view exists.
-            _repository.SubscribeChats().Subscribe(this);
-            _repository.SubscribeChatMessages().Subscribe(this);
+            // through only once the view exists. A later click replaces the subscriptions of the
+            // one before.
+            _chatsSubscription?.Dispose();
+            _messagesSubscription?.Dispose();
+            _chatsSubscription = _repository.SubscribeChats().Subscribe(this);
+            _messagesSubscription = _repository.SubscribeChatMessages().Subscribe(this);
 
             return chatsView;
         }
@@ -138,8 +143,8 @@ namespace Welletec.Pilot.SDK.ChatsSample
                     return;
 
                 // Look for the original message
-                var existingMessage = _viewModel.MessagesCollection
-                    .FirstOrDefault(m => m.MessageId == originalMessageId);
+                var existingMessage = Application.Current.Dispatcher.Invoke(() => _viewModel.MessagesCollection
+                    .FirstOrDefault(m => m.MessageId == originalMessageId));
 
                 if (existingMessage != null)
                 {
@@ -165,7 +170,7 @@ namespace Welletec.Pilot.SDK.ChatsSample
             }
 
             // Skips messages already in the list, such as ones from the initial load.
-            var existing = _viewModel.MessagesCollection.FirstOrDefault(m => m.MessageId == value.Id);
+            var existing = Application.Current.Dispatcher.Invoke(() => _viewModel.MessagesCollection.FirstOrDefault(m => m.MessageId == value.Id));
             if (existing != null)
                 return;
 
