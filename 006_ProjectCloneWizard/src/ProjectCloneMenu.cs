@@ -59,15 +59,7 @@ namespace ProjectCloneWizard
             {
                 var selected = context.SelectedObjects.First();
                 // A null target copies the structure next to the source.
-                try
-                {
-                    var id = await _copyStructureService.CopyStructure(selected, null);
-                    _tabServiceProvider.ShowElement(id);
-                }
-                catch (Exception e)
-                {
-                    ShowCopyError(e);
-                }
+                await _copyStructureService.CopyStructureAndShow(_tabServiceProvider, selected, null);
             }
             if (name == "CopyStructureCommand")
             {
@@ -80,21 +72,8 @@ namespace ProjectCloneWizard
                 // disabled while none is stored.
                 var objectToCopy = _copyStructureService.GetElementToCopy();
                 var selected = context.SelectedObjects.First();
-                try
-                {
-                    var id = await _copyStructureService.CopyStructure(objectToCopy, selected);
-                    _tabServiceProvider.ShowElement(id);
-                }
-                catch (Exception e)
-                {
-                    ShowCopyError(e);
-                }
+                await _copyStructureService.CopyStructureAndShow(_tabServiceProvider, objectToCopy, selected);
             }
-        }
-
-        private static void ShowCopyError(Exception e)
-        {
-            System.Windows.MessageBox.Show("Не удалось скопировать структуру: " + e.Message);
         }
 
 
