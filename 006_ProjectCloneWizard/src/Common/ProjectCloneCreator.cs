@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using ProjectCloneWizard.ViewModels;
 using ProjectCloneWizard.ObjectsTree;
 using System;
-using System.ComponentModel;
 using System.Collections.Generic;
 using System.Linq;
 using Welletec.Pilot.SDK;
