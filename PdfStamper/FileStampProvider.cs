@@ -50,7 +50,6 @@ namespace PdfStamper
             var modifier = _modifierProvider.NewModifier();
             var fileBuilder = modifier.Edit(Guid.Parse(args.Context.Document.Id));
             var stampStream = GetStreamFromStampData(new StampPosition{X = args.X, Y = args.Y});
-            Guid id;
             if (stampFile != null)
             {
                 // The file keeps its id and created time, so it stays the same stored file with
@@ -59,7 +58,7 @@ namespace PdfStamper
             }
             else
             {
-                fileBuilder.AddFile(stampsFilename, stampStream, DateTime.Now, DateTime.Now, DateTime.Now, args.Context.Version, out id);
+                fileBuilder.AddFile(stampsFilename, stampStream, DateTime.Now, DateTime.Now, DateTime.Now, args.Context.Version, out _);
             }
             modifier.Apply();
         }

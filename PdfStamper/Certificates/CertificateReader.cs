@@ -1,7 +1,6 @@
 using Org.BouncyCastle.Asn1.Ess;
 using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Cms;
-using Org.BouncyCastle.Utilities.Collections;
 using Org.BouncyCastle.X509;
 using Pilot.WebServer.SDK;
 using Pilot.WebServer.SDK.Data;
@@ -100,14 +99,11 @@ namespace PdfStamper.Certificates
             var cms = new CmsSignedData(byteData);
             var containerStore = cms.GetSignerInfos();
 
-            foreach (var item in containerStore.GetSigners())
+            foreach (var signer in containerStore.GetSigners())
             {
                 // Each signer is matched to its certificates by SignerID; one CertificateInfo is
                 // produced per match, so a signer can appear more than once.
-                var signer = item as SignerInformation;
-                var criteria = signer.SignerID as ISelector<X509Certificate>;
-
-                var certificates = cms.GetCertificates().EnumerateMatches(criteria);
+                var certificates = cms.GetCertificates().EnumerateMatches(signer.SignerID);
 
                 foreach (var certificate in certificates)
                 {
