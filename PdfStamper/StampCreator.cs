@@ -152,15 +152,15 @@ namespace PdfStamper
             XPoint currentPos)
         {
             var headerFont = new XFont(Constants.FONT_NAME, 12, XFontStyleEx.Bold); 
-            var xOffset = 5; 
+            var offset = 5; 
             // The title baseline goes 20 points down and 35 points in, and the certificate block
             // starts 5 points below it.
-            currentPos.Y += xOffset * 4;
+            currentPos.Y += offset * 4;
             
             drawGfx.DrawString(Constants.INTO_PRODUCTION, headerFont, XBrushes.Black,
-                new XPoint(currentPos.X + xOffset * 7, currentPos.Y));
+                new XPoint(currentPos.X + offset * 7, currentPos.Y));
             
-            currentPos.Y += xOffset;
+            currentPos.Y += offset;
             DrawCertificateInfo(drawGfx, font, certInfo, currentPos, stampSize);
         }
         

@@ -31,7 +31,7 @@ namespace PdfStamper.Resources
         
         public FontResolverInfo? ResolveTypeface(string familyName, bool isBold, bool isItalic)
         {
-            if (familyName.Equals("Roboto", StringComparison.OrdinalIgnoreCase))
+            if (familyName.Equals(Constants.FONT_NAME, StringComparison.OrdinalIgnoreCase))
             {
                 return new FontResolverInfo(RobotoRegularFontName);
             }

@@ -12,33 +12,33 @@ namespace PdfStamper.Settings
         /// </summary>
         public static StampPosition CalculateFirstPosition(this SettingsModel settingsModel, XSize pageSize)
         {
-            var xPositionX = XUnit.FromMillimeter(settingsModel.OffsetX);
-            var yPositionY = XUnit.FromMillimeter(settingsModel.OffsetY);
+            var offsetX = XUnit.FromMillimeter(settingsModel.OffsetX);
+            var offsetY = XUnit.FromMillimeter(settingsModel.OffsetY);
             switch (settingsModel.Position)
             {
                 case Position.LeftTop:
                     return new StampPosition
                     {
-                        X = xPositionX.Point, 
-                        Y = yPositionY.Point
+                        X = offsetX.Point, 
+                        Y = offsetY.Point
                     };
                 case Position.RightTop:
                     return new StampPosition
                     {
-                        X = pageSize.Width - xPositionX.Point,
-                        Y = yPositionY.Point
+                        X = pageSize.Width - offsetX.Point,
+                        Y = offsetY.Point
                     };
                 case Position.LeftBottom:
                     return new StampPosition
                     {
-                        X = xPositionX.Point,
-                        Y = pageSize.Height - yPositionY.Point
+                        X = offsetX.Point,
+                        Y = pageSize.Height - offsetY.Point
                     };
                 case Position.RightBottom:
                     return new StampPosition
                     {
-                        X = pageSize.Width - xPositionX.Point,
-                        Y = pageSize.Height- yPositionY.Point
+                        X = pageSize.Width - offsetX.Point,
+                        Y = pageSize.Height- offsetY.Point
                     };
                 default:
                     throw new ArgumentOutOfRangeException(nameof(settingsModel.Position));
