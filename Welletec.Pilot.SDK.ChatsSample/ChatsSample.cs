@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using Welletec.Pilot.SDK.Data;
 
@@ -53,7 +55,7 @@ namespace Welletec.Pilot.SDK.ChatsSample
             _tabServiceProvider.UpdateTabPageContent(title, "Chats Sample", chatsView);
         }
 
-        private async System.Threading.Tasks.Task<MessagesView> CreateChatsView()
+        private async Task<MessagesView> CreateChatsView()
         {
             var chatsInfo = await _repository.LoadChatsAsync(DateTime.Now, 100, false);
             // This list decides which chats' live messages are accepted in OnNext.
@@ -79,7 +81,7 @@ namespace Welletec.Pilot.SDK.ChatsSample
             // Kept newest first; the insert in OnNext relies on this order.
             _viewModel = new MessagesViewModel()
             {
-                MessagesCollection = new System.Collections.ObjectModel.ObservableCollection<MessageViewModel>(messageViewModels.OrderByDescending(x => x.MessageTime))
+                MessagesCollection = new ObservableCollection<MessageViewModel>(messageViewModels.OrderByDescending(x => x.MessageTime))
             };
 
             chatsView.DataContext = _viewModel;
@@ -205,8 +207,7 @@ namespace Welletec.Pilot.SDK.ChatsSample
             var existingChat = _loadedChats.FirstOrDefault(c => c.Chat.Id == value.Chat.Id);
             if (existingChat == null)
             {
-                existingChat = value;
-                _loadedChats.Add(existingChat);
+                _loadedChats.Add(value);
             }
         }
 

@@ -1,8 +1,9 @@
 using System.Collections.ObjectModel;
+using Welletec.Pilot.SDK.Controls;
 
 namespace Welletec.Pilot.SDK.ChatsSample
 {
-	internal class MessagesViewModel : Welletec.Pilot.SDK.Controls.PropertyChangedBase
+	internal class MessagesViewModel : PropertyChangedBase
 	{
 		private ObservableCollection<MessageViewModel> _messagesCollection;
 
@@ -21,7 +22,7 @@ namespace Welletec.Pilot.SDK.ChatsSample
 				if (_messagesCollection != value)
 				{
 					_messagesCollection = value;
-					NotifyOfPropertyChange("MessagesCollection");
+					NotifyOfPropertyChange(nameof(MessagesCollection));
 				}
 			}
 		}
