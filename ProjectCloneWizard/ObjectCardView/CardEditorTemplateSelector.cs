@@ -33,12 +33,12 @@ namespace ProjectCloneWizard.ObjectCardView
                         return CardEditorTemplates.Instance.StringEditTemplate;
                     }
 
-                    var fromAttributeType =
+                    var isReferenceBook =
                         cardControlViewModel.AttributeFormatParser.TryParseReferenceBookConfiguration(
                             cardControlViewModel.Attribute.Configuration,
                             out var referenceBookConfiguration);
 
-                    if (!fromAttributeType)
+                    if (!isReferenceBook)
                     {
                         return CardEditorTemplates.Instance.StringEditTemplate;
                     }
