@@ -72,17 +72,15 @@ namespace ProjectCloneWizard.ObjectsTree
         /// Adds each requested child that passes the filter, and keeps updating it until the
         /// returned subscription is disposed.
         /// </summary>
-        private IDisposable Load(System.Collections.Generic.IEnumerable<Guid> ids)
+        private IDisposable Load(IEnumerable<Guid> ids)
         {
-            var subscribe = _repository.SubscribeObjects(ids)
+            return _repository.SubscribeObjects(ids)
                                        .Where(x => _childrenFilter.Filter(x))
                                        .SubscribeOnDispatcher(DispatcherPriority.Background)
                                        .Subscribe(o =>
                                        {
                                            _dataObjects.AddOrUpdate(o);
                                        });
-
-            return subscribe;
         }
 
         /// <summary>

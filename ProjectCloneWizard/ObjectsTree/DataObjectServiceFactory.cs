@@ -19,9 +19,7 @@ namespace ProjectCloneWizard.ObjectsTree
         public IDataObjectService GetService()
         {
             // Children come from the list view, and the filter drops shortcut objects.
-            var objectFilter = new ListViewChildrenFilter(_repository);
-            var service = new DataObjectService(_repository, objectFilter);
-            return service;
+            return new DataObjectService(_repository, new ListViewChildrenFilter(_repository));
         }
     }
 
@@ -37,9 +35,7 @@ namespace ProjectCloneWizard.ObjectsTree
         public IDataObjectService GetService()
         {
             // Children come from the storage view, and every alive object is kept.
-            var objectFilter = new StorageChildrenFilter(_repository);
-            var service = new DataObjectService(_repository, objectFilter);
-            return service;
+            return new DataObjectService(_repository, new StorageChildrenFilter(_repository));
         }
     }
 }

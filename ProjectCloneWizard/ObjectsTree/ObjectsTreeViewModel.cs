@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace ProjectCloneWizard.ObjectsTree
                 {
                     // Only this node's children are requested; the node itself is not added again.
                     dataObjectService.GetElementStructureAsync(node.Item.Id, () => { }, false);
-                    var childrenSubscription = childrenLoader.Value; //start children loader
+                    _ = childrenLoader.Value; //start children loader
                 });
 
             _cleanUp = Disposable.Create(() =>
@@ -107,9 +108,9 @@ namespace ProjectCloneWizard.ObjectsTree
 
         public IType Type => _node.Item.Type;
 
-        public System.Collections.Generic.IDictionary<string, object> Attributes => _node.Item.Attributes;
+        public IDictionary<string, object> Attributes => _node.Item.Attributes;
 
-        public System.Collections.ObjectModel.ReadOnlyCollection<IAccessRecord> Access => _node.Item.Access2;
+        public ReadOnlyCollection<IAccessRecord> Access => _node.Item.Access2;
 
         public bool IsSecret => _node.Item.IsSecret;
 
@@ -150,7 +151,7 @@ namespace ProjectCloneWizard.ObjectsTree
         public void Dispose() => _cleanUp.Dispose();
     }
 
-    internal class NodeViewModelComparer : System.Collections.Generic.IComparer<NodeViewModel>
+    internal class NodeViewModelComparer : IComparer<NodeViewModel>
     {
         private readonly int _direction;
 

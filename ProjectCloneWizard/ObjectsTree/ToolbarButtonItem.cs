@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.Practices.Prism.Commands;
@@ -61,8 +62,7 @@ namespace ProjectCloneWizard.ObjectsTree
 
                 // A delegate command's CanExecute may depend on its parameter, so bindings are
                 // told to re-query it.
-                var delCommand = Command as DelegateCommandBase;
-                delCommand?.RaiseCanExecuteChanged();
+                (Command as DelegateCommandBase)?.RaiseCanExecuteChanged();
             }
         }
 
@@ -119,10 +119,10 @@ namespace ProjectCloneWizard.ObjectsTree
                 _isChecked = value;
                 NotifyOfPropertyChanged(() => IsChecked);
                 if (_isChecked && OnChecked != null)
-                    OnChecked(this, System.EventArgs.Empty);
+                    OnChecked(this, EventArgs.Empty);
             }
         }
 
-        public event System.EventHandler OnChecked;
+        public event EventHandler OnChecked;
     }
 }
