@@ -21,7 +21,7 @@ namespace ProjectCloneWizard.Tests
         private Mock<IObjectModifier> _objectModifierMock;
         private Mock<IObjectsRepository> _objectRepositoryMock;
         private Mock<IFileProvider> _fileProviderMock;
-        private Mock<IObjectBuilder> _objectBuilder;
+        private Mock<IObjectBuilder> _objectBuilderMock;
 
         [SetUp]
         public void SetUp()
@@ -30,7 +30,7 @@ namespace ProjectCloneWizard.Tests
             _objectModifierMock = new Mock<IObjectModifier>();
             _objectRepositoryMock = new Mock<IObjectsRepository>();
             _fileProviderMock = new Mock<IFileProvider>();
-            _objectBuilder = new Mock<IObjectBuilder>();
+            _objectBuilderMock = new Mock<IObjectBuilder>();
         }
 
         [Test]
@@ -75,7 +75,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject> { dataObjectMock.Object }));
 
-            _objectBuilder.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
+            _objectBuilderMock.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
                 It.IsAny<DateTime>(), AccessInheritance.NotInherited, AccessType.Allow, It.IsAny<int[]>()), Times.AtLeastOnce);
         }
 
@@ -113,7 +113,7 @@ namespace ProjectCloneWizard.Tests
 
             // Moq compares this array by its elements. The deny record's type ids must be passed
             // through with their values and order unchanged.
-            _objectBuilder.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
+            _objectBuilderMock.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
                 It.IsAny<DateTime>(), AccessInheritance.NotInherited, AccessType.Deny, new int[] { 1, 2, 3 }), Times.AtLeastOnce);
         }
 
@@ -143,7 +143,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject> { dataObjectMock.Object }));
 
-            _objectBuilder.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
+            _objectBuilderMock.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
                 It.IsAny<DateTime>(), AccessInheritance.NotInherited, AccessType.Allow), Times.Never);
         }
 
@@ -175,7 +175,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject> { dataObjectMock.Object }));
 
-            _objectBuilder.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
+            _objectBuilderMock.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
                 It.IsAny<DateTime>(), AccessInheritance.NotInherited, AccessType.Allow, It.IsAny<int[]>()), Times.Once);
         }
 
@@ -208,7 +208,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject> { dataObjectMock.Object }));
 
-            _objectBuilder.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
+            _objectBuilderMock.Verify(m => m.AddAccessRecords(It.IsAny<int>(), It.IsAny<AccessLevel>(),
                 It.IsAny<DateTime>(), AccessInheritance.NotInherited, AccessType.Allow, It.IsAny<int[]>()), Times.Exactly(2));
         }
 
@@ -366,7 +366,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject> { dataObjectMock.Object }));
 
-            _objectBuilder.Verify(b => b.MakeSecret(), Times.Once);
+            _objectBuilderMock.Verify(b => b.MakeSecret(), Times.Once);
         }
 
         [Test]
@@ -385,7 +385,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject>()));
 
-            _objectBuilder.Verify(b => b.MakeSecret(), Times.Never);
+            _objectBuilderMock.Verify(b => b.MakeSecret(), Times.Never);
         }
 
         [Test]
@@ -404,7 +404,7 @@ namespace ProjectCloneWizard.Tests
             await StartViewModel(creationInfo,
                 new Task<IList<IDataObject>>(() => new List<IDataObject>()));
 
-            _objectBuilder.Verify(b => b.MakeSecret(), Times.Once);
+            _objectBuilderMock.Verify(b => b.MakeSecret(), Times.Once);
         }
 
         /// <summary>
@@ -441,19 +441,19 @@ namespace ProjectCloneWizard.Tests
             // Every CreateById call returns the same builder, so builder verifications count calls
             // across all created objects together, not per object.
             _objectModifierMock.Setup(m => m.CreateById(It.IsAny<Guid>(), It.IsAny<Guid>(), It.IsAny<IType>()))
-                .Returns(_objectBuilder.Object);
+                .Returns(_objectBuilderMock.Object);
 
             // Returns the builder so that chained calls after SetCreator still reach the same
             // mock.
-            _objectBuilder.Setup(b => b.SetCreator(It.IsAny<int>())).Returns(_objectBuilder.Object);
-            _objectBuilder.Setup(b => b.DataObject).Returns(TestTools.GetIDataObjectMock().Object);
+            _objectBuilderMock.Setup(b => b.SetCreator(It.IsAny<int>())).Returns(_objectBuilderMock.Object);
+            _objectBuilderMock.Setup(b => b.DataObject).Returns(TestTools.GetIDataObjectMock().Object);
 
-            var mock = new Mock<IAsyncMethods>();
+            var asyncMethodsMock = new Mock<IAsyncMethods>();
 
             // Returns takes a lambda, so res.Start() runs on each call rather than at setup.
             // Starting a task a second time throws InvalidOperationException, so every test here
             // passes only if GetObjectsAsync is called at most once per run.
-            mock.Setup(f => f.GetObjectsAsync(It.IsAny<IObjectsRepository>(), It.IsAny<IEnumerable<Guid>>(), It.IsAny<CancellationToken>()))
+            asyncMethodsMock.Setup(f => f.GetObjectsAsync(It.IsAny<IObjectsRepository>(), It.IsAny<IEnumerable<Guid>>(), It.IsAny<CancellationToken>()))
                 .Returns(() =>
                 {
                     res.Start();
@@ -463,7 +463,7 @@ namespace ProjectCloneWizard.Tests
 
             // This is a static slot. Each run replaces it before building the view model, so a
             // stub left over from another test is never used.
-            AsyncMethodsExtensions.AsyncMethods = mock.Object;
+            AsyncMethodsExtensions.AsyncMethods = asyncMethodsMock.Object;
 
             var viewModel = new ProcessPageViewModel(creationInfo, _objectModifierMock.Object,
                 _objectRepositoryMock.Object, _fileProviderMock.Object);
