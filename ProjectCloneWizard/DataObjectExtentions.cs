@@ -13,10 +13,10 @@ namespace ProjectCloneWizard
         public static string GetTitle(this IDataObject dataObject)
         {
             var type = dataObject.Type;
-            var sortsAttrs = dataObject.Attributes;
-            if (sortsAttrs.ContainsKey("SmartFolderTitle 3AE3FFC8-A776-4E61-87D0-FFD8B50CBBA8"))
+            var attributes = dataObject.Attributes;
+            if (attributes.ContainsKey("SmartFolderTitle 3AE3FFC8-A776-4E61-87D0-FFD8B50CBBA8"))
             {
-                return sortsAttrs["SmartFolderTitle 3AE3FFC8-A776-4E61-87D0-FFD8B50CBBA8"].ToString();
+                return attributes["SmartFolderTitle 3AE3FFC8-A776-4E61-87D0-FFD8B50CBBA8"].ToString();
             }
             if (dataObject.Id == SystemObjectIds.RootObjectId)
             {

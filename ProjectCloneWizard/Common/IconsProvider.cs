@@ -1,6 +1,8 @@
+using System.ComponentModel.Composition;
+
 namespace ProjectCloneWizard.Common
 {
-    [System.ComponentModel.Composition.Export(typeof(IIconsProvider))]
+    [Export(typeof(IIconsProvider))]
     public class IconsProvider : IIconsProvider
     {
         public byte[] GetCopyStructureHereIcon() => IconLoader.GetIcon("copy_structure_here.svg");

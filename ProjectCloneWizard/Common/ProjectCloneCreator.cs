@@ -82,7 +82,7 @@ namespace ProjectCloneWizard.Common
             var wizard = new WizardControl();
             FillWizardPages(wizard);
 
-            var dialog = new Welletec.Pilot.Theme.Controls.PureWindow
+            var dialog = new PureWindow
             {
                 Content = wizard,
                 Title = title,
@@ -130,36 +130,36 @@ namespace ProjectCloneWizard.Common
             var filter = new ListViewFolderChildrenFilter(this._repository);
             var projectDataObjectService = new DataObjectService(this._repository, filter);
             this._disposables.Add(projectDataObjectService);
-            var vm1 = new SelectProjectTemplatePageViewModel(this._creationInfo, projectDataObjectService);
-            this._disposables.Add(vm1);
-            view.Pages.Add(new SelectProjectTemplatePage { DataContext = vm1 });
+            var selectTemplateViewModel = new SelectProjectTemplatePageViewModel(this._creationInfo, projectDataObjectService);
+            this._disposables.Add(selectTemplateViewModel);
+            view.Pages.Add(new SelectProjectTemplatePage { DataContext = selectTemplateViewModel });
 
             var factory = new ListViewDataObjectServiceFactory(this._repository);
-            var vm2 = new ProjectCompositionPageViewModel(this._creationInfo, factory);
-            this._disposables.Add(vm2);
-            view.Pages.Add(new ProjectCompositionPage { DataContext = vm2 });
+            var compositionViewModel = new ProjectCompositionPageViewModel(this._creationInfo, factory);
+            this._disposables.Add(compositionViewModel);
+            view.Pages.Add(new ProjectCompositionPage { DataContext = compositionViewModel });
 
             var storageDataObjectServiceFactory = new StorageDataObjectServiceFactory(this._repository);
-            var vm3 = new FilesAndFolderPageViewModel(this._creationInfo, storageDataObjectServiceFactory);
-            this._disposables.Add(vm3);
-            view.Pages.Add(new FilesAndFolderPage { DataContext = vm3 });
+            var filesAndFolderViewModel = new FilesAndFolderPageViewModel(this._creationInfo, storageDataObjectServiceFactory);
+            this._disposables.Add(filesAndFolderViewModel);
+            view.Pages.Add(new FilesAndFolderPage { DataContext = filesAndFolderViewModel });
 
             // Page order matters: the card page sits between files and processing, and is skipped
             // for projects.
             if (!isEditingProject)
             {
                 // This view model is not added to the disposables, unlike the first three.
-                var vm4 = new ProjectCardPageViewModel(_creationInfo, _cardControlProvider);
-                view.Pages.Add(new ProjectCardPage { DataContext = vm4 });
+                var cardViewModel = new ProjectCardPageViewModel(_creationInfo, _cardControlProvider);
+                view.Pages.Add(new ProjectCardPage { DataContext = cardViewModel });
             }
 
-            ProcessPageViewModel vm5 = isEditingProject
+            ProcessPageViewModel processViewModel = isEditingProject
                 ? new UpdateStructProcessPageViewModel(this._creationInfo, this._modifier, this._repository, this._fileProvider)
                 : new ProcessPageViewModel(this._creationInfo, this._modifier, this._repository, this._fileProvider);
-            view.Pages.Add(new ProcessPage { DataContext = vm5 });
+            view.Pages.Add(new ProcessPage { DataContext = processViewModel });
 
-            var vm6 = new FinishPageViewModel(this._creationInfo);
-            view.Pages.Add(new FinishPage { DataContext = vm6 });
+            var finishViewModel = new FinishPageViewModel(this._creationInfo);
+            view.Pages.Add(new FinishPage { DataContext = finishViewModel });
         }
 
         /// <summary>
