@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Welletec.Pilot.Common.Connection;
 using Welletec.Pilot.Common.DataProtection;
@@ -55,8 +56,8 @@ namespace Pilot.Xps.Client
             var result = serviceApi.MergeXpsDocument(documentId);
             // An existing file is removed only once the merged XPS has arrived, so the written XPS
             // never mixes with old content and a failed merge leaves the file as it was.
-            if (System.IO.File.Exists(path)) System.IO.File.Delete(path);
-            System.IO.File.WriteAllBytes(path, result);
+            if (File.Exists(path)) File.Delete(path);
+            File.WriteAllBytes(path, result);
         }
         private static void RunSignCommand(string[] args, IRepository repository)
         {
