@@ -31,7 +31,7 @@ namespace AnnotationPageChanger
         private readonly IXpsViewer _viewer;
         private readonly IObjectsRepository _repository;
         private readonly IPerson _person;
-        private DateTime _curentVersion;
+        private DateTime _currentVersion;
         private IDataObject _document;
         private IDataObject _annotationToCut;
 
@@ -73,7 +73,7 @@ namespace AnnotationPageChanger
         {
             if (_annotationToCut == null)
                 return;
-            var annotation = GetActualAnnotationForCurentVersion(_annotationToCut);
+            var annotation = GetActualAnnotationForCurrentVersion(_annotationToCut);
             // Only pencil strokes carry their own geometry in Data; the other kinds are moved
             // through PageNumber and PositionX/PositionY alone.
             if (annotation.Kind == RED_PENCIL_NAME)
@@ -83,7 +83,7 @@ namespace AnnotationPageChanger
             annotation.PositionY = pointContext.ClickPoint.Y;
             // The moved remark is stamped with the viewed version, so SaveAnnotation replaces or
             // adds the entry for this version and leaves older entries as they were.
-            annotation.Version = _curentVersion;
+            annotation.Version = _currentVersion;
             SaveAnnotation(_annotationToCut, annotation);
             // The selection is cleared and the click listener is removed, so only the first click
             // after choosing the menu item moves the remark.
@@ -96,7 +96,7 @@ namespace AnnotationPageChanger
         {
             // The toolbar is built when a document opens, so the version and document seen by the
             // menu checks always come from the last opened document.
-            _curentVersion = context.SelectedVersion;
+            _currentVersion = context.SelectedVersion;
             _document = context.DataObject;
         }
 
@@ -112,17 +112,17 @@ namespace AnnotationPageChanger
             if (!access.HasFlag(AccessLevel.Edit))
                 return false;
             // Должность пользователя входит в список должностей, которым разрешено редактировать атрибут замечания
-            ChangeChildrenStateActivity.AttributePermissionInfo permissionInfo = new ChangeChildrenStateActivity.AttributePermissionInfo(annotation.Type.Attributes.First(x => x.Name == ANNOTATION_ATTRIBUTE_NAME));
-            var orgunits = permissionInfo
+            var permissionInfo = new AttributePermissionInfo(annotation.Type.Attributes.First(x => x.Name == ANNOTATION_ATTRIBUTE_NAME));
+            var orgUnits = permissionInfo
                 .ExtractAllOrgUnits(annotation);
 
             // The user needs at least one org unit in common with that list.
-            if (!orgunits.Intersect(_person.AllOrgUnits()).Any())
+            if (!orgUnits.Intersect(_person.AllOrgUnits()).Any())
                 return false;
             // Замечание находится на последней актуальной версии XPS
-            if (_curentVersion != _document.ActualFileSnapshot.Created)
+            if (_currentVersion != _document.ActualFileSnapshot.Created)
                 return false;
-            var annotationItem = GetActualAnnotationForCurentVersion(annotation);
+            var annotationItem = GetActualAnnotationForCurrentVersion(annotation);
             // Замечание является актуальным для текущей версии(не добвлен КП)
             if (!IsAnnotationActualForCurrentVersion(annotation))
                 return false;
@@ -133,31 +133,31 @@ namespace AnnotationPageChanger
         }
 
         // Проверка атрибута, содердащего XPS-замечания, и получение замечания с ближайшей снизу версией для текущей версии XPS
-        private XpsAnnotation GetActualAnnotationForCurentVersion(IDataObject obj)
+        private XpsAnnotation GetActualAnnotationForCurrentVersion(IDataObject obj)
         {
-            using (var Data = new StringReader(obj.Attributes[ANNOTATION_ATTRIBUTE_NAME] as string))
+            using (var reader = new StringReader(obj.Attributes[ANNOTATION_ATTRIBUTE_NAME] as string))
             {
-                var annotationContainers = AnnotationSerializers.AnnotationSerializer.Deserialize(Data) as List<XpsAnnotation>;
+                var annotationContainers = AnnotationSerializers.AnnotationSerializer.Deserialize(reader) as List<XpsAnnotation>;
                 return annotationContainers?
                     .OrderByDescending(c => c.Version)
-                    .FirstOrDefault(c => c.Version <= _curentVersion);
+                    .FirstOrDefault(c => c.Version <= _currentVersion);
             }
         }
 
         private bool IsAnnotationActualForCurrentVersion(IDataObject obj)
         {
-            return obj.Attributes.Any(x => x.Key == ANNOTATION_ATTRIBUTE_NAME + _curentVersion.Ticks.ToString());
+            return obj.Attributes.Any(x => x.Key == ANNOTATION_ATTRIBUTE_NAME + _currentVersion.Ticks.ToString());
         }
 
         // Обработка и запись замечания
         private void SaveAnnotation(IDataObject obj, XpsAnnotation annotation)
         {
             // Вычитываем список замечаний из атрибута
-            using (var Data = new StringReader(obj.Attributes[ANNOTATION_ATTRIBUTE_NAME] as string))
+            using (var reader = new StringReader(obj.Attributes[ANNOTATION_ATTRIBUTE_NAME] as string))
             {
-                var annotationContainers = AnnotationSerializers.AnnotationSerializer.Deserialize(Data) as List<XpsAnnotation>;
+                var annotationContainers = AnnotationSerializers.AnnotationSerializer.Deserialize(reader) as List<XpsAnnotation>;
                 // Ищем среди замечаний совпадение по версии, если есть - заменяем, если нет - добавляем в список
-                int annotationIndex = annotationContainers.FindIndex(c => c.Version == _curentVersion);
+                int annotationIndex = annotationContainers.FindIndex(c => c.Version == _currentVersion);
                 if (annotationIndex != -1)
                 {
                     annotationContainers[annotationIndex] = annotation;
@@ -178,12 +178,12 @@ namespace AnnotationPageChanger
         // Метод для трансформации геометрии карандаша, исходя из новой точки на странице
         private void TransformGeometry(XpsAnnotation container, Point point)
         {
-            using (var Data = new StringReader(container.Data))
+            using (var reader = new StringReader(container.Data))
             {
-                var nonVisualsAnnotation = PencilDataSerializer.Serializer.Deserialize(Data) as PencilData;
+                var pencilData = PencilDataSerializer.Serializer.Deserialize(reader) as PencilData;
                 // The parsed geometry may be frozen, so a modifiable copy is taken before its
                 // Transform is set.
-                Geometry geometry = Geometry.Parse(nonVisualsAnnotation.Geometry).CloneCurrentValue();
+                Geometry geometry = Geometry.Parse(pencilData.Geometry).CloneCurrentValue();
                 // The offset moves the top-left corner of the stroke's bounds onto the click
                 // point, so the stroke lands with that corner where the user clicked. Example:
                 // bounds at (100, 50) and a click at (300, 400) give an offset of (200, 350).
@@ -194,8 +194,8 @@ namespace AnnotationPageChanger
                 // Flattening bakes the translation into the path points, because only the path
                 // string is stored and the Transform would otherwise be lost. The invariant
                 // culture keeps the decimal separator a dot whatever the user's locale.
-                nonVisualsAnnotation.Geometry = geometry.GetFlattenedPathGeometry().ToString(CultureInfo.InvariantCulture);
-                container.Data = PencilDataSerializer.SerializeToString(nonVisualsAnnotation);
+                pencilData.Geometry = geometry.GetFlattenedPathGeometry().ToString(CultureInfo.InvariantCulture);
+                container.Data = PencilDataSerializer.SerializeToString(pencilData);
             }
         }
 

@@ -18,7 +18,7 @@ namespace AnnotationPageChanger
             {
                 using (var xmlWriter = XmlWriter.Create(stringWriter, settings))
                 {
-                    PencilDataSerializer.Serializer.Serialize(xmlWriter, pencilData);
+                    Serializer.Serialize(xmlWriter, pencilData);
                     return stringWriter.ToString();
                 }
             }

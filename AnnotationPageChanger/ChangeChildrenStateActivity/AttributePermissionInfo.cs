@@ -87,9 +87,9 @@ namespace ChangeChildrenStateActivity
                     {
                         // Only int[] values count; a named attribute holding any other type adds
                         // nothing.
-                        if (obj is int[] ati)
+                        if (obj is int[] orgUnitIds)
                         {
-                            foreach (var attrOuId in ati)
+                            foreach (var attrOuId in orgUnitIds)
                             {
                                 yield return attrOuId;
                             }
