@@ -38,10 +38,10 @@ namespace Pilot.Xps.Domain.Signatures
         /// <summary>
         /// A null source array throws at Length.
         /// </summary>
-        public DigitalSignature(byte[] sourseBytes)
+        public DigitalSignature(byte[] sourceBytes)
         {
-            _rawBytes = new byte[sourseBytes.Length];
-            sourseBytes.CopyTo(_rawBytes, 0);
+            _rawBytes = new byte[sourceBytes.Length];
+            sourceBytes.CopyTo(_rawBytes, 0);
         }
 
         void ISerializable.GetObjectData(SerializationInfo info, StreamingContext context)

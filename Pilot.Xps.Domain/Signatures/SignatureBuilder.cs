@@ -106,29 +106,29 @@ namespace Pilot.Xps.Domain.Signatures
 
         internal IList<DigitalSignature> SignAndSaveToDatabase(List<SignatureDisplayParams> signatureDefinitions, INObject document, DocumentContext context, X509Certificate2 certificate)
         {
-            var mgr = new XpsSignatureManager(_settings, context);
+            var signatureManager = new XpsSignatureManager(_settings, context);
 
-            // Every definition is marked checked, which presumably makes the manager sign all of
-            // them.
+            // Every definition is marked checked, so the manager signs each one that is not signed
+            // yet.
             signatureDefinitions.ForEach(sd =>
             {
                 sd.IsChecked = true;
-                mgr.Signatures.Add(sd);
+                signatureManager.Signatures.Add(sd);
             });
 
-            return mgr.SignInternal(document, certificate, false).ToList();
+            return signatureManager.SignInternal(document, certificate, false).ToList();
         }
 
         private IList<SignatureDisplayParams> GetSignatureDefinitionToSign(IList<INFile> files, IEnumerable<INSignature> signaturesToSign, DocumentContext context, bool withFilter = true)
         {
             // Spot ids of the signatures to sign. Display params without a SignId are compared as
             // Guid.Empty below.
-            var signerIds = signaturesToSign.Select(x => x.Id).ToList();
-            var result = context.GetStream(DocumentUsageArea.Signatures);
+            var spotIds = signaturesToSign.Select(x => x.Id).ToList();
+            var signaturesStream = context.GetStream(DocumentUsageArea.Signatures);
 
-            IList<SignatureDisplayParams> signatures = _settings.GetSignatureDisplayParams(files, result).ToList();
+            IList<SignatureDisplayParams> signatures = _settings.GetSignatureDisplayParams(files, signaturesStream).ToList();
             if (withFilter)
-                signatures = signatures.Where(x => signerIds.Contains(x.SignId ?? Guid.Empty)).ToList();
+                signatures = signatures.Where(x => spotIds.Contains(x.SignId ?? Guid.Empty)).ToList();
 
             return signatures;
         }

@@ -18,9 +18,9 @@ namespace Pilot.Xps.Domain.Signatures
             // Returns early on an empty list so the package is never opened for writing.
             if (signatureDefinitions.Count == 0)
                 return;
-            using (var packagePath = Package.Open(xpsStream, FileMode.Open, FileAccess.ReadWrite))
+            using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.ReadWrite))
             {
-                using (XpsDocument xpsDoc = new XpsDocument(packagePath))
+                using (XpsDocument xpsDoc = new XpsDocument(package))
                 {
                     XpsSignatureUtils.AddDefinitions(xpsDoc, signatureDefinitions.ToArray());
                 }
@@ -42,11 +42,11 @@ namespace Pilot.Xps.Domain.Signatures
             IList<SignatureDisplayParams> signatureDisplayParams, Stream xpsStream, X509Certificate2 cert, IPilotSignatureProxy proxy)
         {
             var results = new Collection<SignatureDisplayParams>();
-                using (var packagePath = Package.Open(xpsStream, FileMode.Open, FileAccess.ReadWrite))
+                using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.ReadWrite))
                 {
-                    using (XpsDocument xpsDoc = new XpsDocument(packagePath))
+                    using (XpsDocument xpsDoc = new XpsDocument(package))
                     {
-                        var packageManager = new PackageDigitalSignatureManager(packagePath);
+                        var packageManager = new PackageDigitalSignatureManager(package);
                         // All existing package signatures are removed before the requested ones
                         // are added again.
                         packageManager.RemoveAllSignatures();

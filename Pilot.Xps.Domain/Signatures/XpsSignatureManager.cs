@@ -36,8 +36,8 @@ namespace Pilot.Xps.Domain.Signatures
             {
                 // Only rows the user ticked that are not already signed go to SignAs; rows already
                 // signed keep their existing state.
-                var filterUncheked = FilterUncheked(Signatures);
-                var signed = _settings.SignAs(document, filterUncheked, _documentContext, certificate, actualizeSignatures);
+                var signaturesToSign = FilterUnchecked(Signatures);
+                var signed = _settings.SignAs(document, signaturesToSign, _documentContext, certificate, actualizeSignatures);
                 foreach (var sp in signed)
                 {
                     // Single throws if a returned SignId matches no row or more than one, so
@@ -89,7 +89,7 @@ namespace Pilot.Xps.Domain.Signatures
         /// <summary>
         /// Empty input gives an empty list, and SignAs is still called with it.
         /// </summary>
-        private IList<SignatureDisplayParams> FilterUncheked(Collection<SignatureDisplayParams> signatures)
+        private IList<SignatureDisplayParams> FilterUnchecked(Collection<SignatureDisplayParams> signatures)
         {
             return signatures.Where(s=>s.IsChecked && !s.IsSigned).ToList();
         }

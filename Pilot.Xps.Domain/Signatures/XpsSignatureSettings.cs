@@ -28,14 +28,14 @@ namespace Pilot.Xps.Domain.Signatures
             {
                 var signatureInfoList = new Collection<SignatureDisplayParams>();
                 // Read-only access: this method only reports and never changes the package.
-                using (var packagePath = Package.Open(xpsStream, FileMode.Open, FileAccess.Read))
+                using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.Read))
                 {
-                    using (XpsDocument xpsDoc = new XpsDocument(packagePath))
+                    using (XpsDocument xpsDoc = new XpsDocument(package))
                     {
                         var signatureDefs = XpsSignatureUtils.GetSignatureDefinitions(xpsDoc);
                         // The manager is created on the same package the XpsDocument wraps, so
                         // both describe the same signatures.
-                        var packageManager = new PackageDigitalSignatureManager(packagePath);
+                        var packageManager = new PackageDigitalSignatureManager(package);
 
                         var xpsSignatures = packageManager.Signatures.Select(packageDigitalSignature =>
                             new XpsDigitalSignature(packageDigitalSignature, xpsDoc)).ToList();
@@ -135,12 +135,12 @@ namespace Pilot.Xps.Domain.Signatures
             try
             {
                 var signatureInfoList = new Collection<SignatureDisplayParams>();
-                using (var packagePath = Package.Open(xpsStream, FileMode.Open, FileAccess.Read))
+                using (var package = Package.Open(xpsStream, FileMode.Open, FileAccess.Read))
                 {
-                    using (XpsDocument xpsDoc = new XpsDocument(packagePath))
+                    using (XpsDocument xpsDoc = new XpsDocument(package))
                     {
                         var signatureDefs = XpsSignatureUtils.GetSignatureDefinitions(xpsDoc);
-                        var packageManager = new PackageDigitalSignatureManager(packagePath);
+                        var packageManager = new PackageDigitalSignatureManager(package);
 
                         var xpsSignatures = packageManager.Signatures.Select(packageDigitalSignature =>
                             new XpsDigitalSignature(packageDigitalSignature, xpsDoc)).ToList();
