@@ -31,14 +31,14 @@ namespace Pilot.Xps.Domain
             var result = new StringBuilder(format);
             MatchCollection matches = Regex.Matches(format, @"\{(.+?)\}");
 
-            var enumerable1 = matches.Cast<Match>().Select(matche => matche.Groups[1].Value).ToList();
-            foreach (var replace in enumerable1)
+            var placeholders = matches.Cast<Match>().Select(match => match.Groups[1].Value).ToList();
+            foreach (var placeholder in placeholders)
             {
                 // Splits only at the first colon, so a format like HH:mm stays whole: for
                 // {Date:HH:mm} the name is Date and the format is HH:mm.
-                var splittedReplace = replace.Split(new[] { ':' }, 2);
+                var parts = placeholder.Split(new[] { ':' }, 2);
 
-                if (splittedReplace.Length == 0)
+                if (parts.Length == 0)
                 {
                     continue;
                 }
@@ -49,44 +49,44 @@ namespace Pilot.Xps.Domain
 
                 // An unknown name maps back to its own placeholder text, so it is left in the
                 // output as written.
-                var key = attributes.ContainsKey(splittedReplace[0])
-                    ? attributes[splittedReplace[0]]
-                    : String.Format("{{{0}}}", replace);
+                var value = attributes.ContainsKey(parts[0])
+                    ? attributes[parts[0]]
+                    : String.Format("{{{0}}}", placeholder);
 
-                var pattern = String.Format("{{{0}}}", replace);
+                var pattern = String.Format("{{{0}}}", placeholder);
 
                 // With a format part, only DateTime, long, double and decimal values take it, and
                 // strings are inserted as they are; for values of other types the placeholder
                 // stays in the text.
-                if (splittedReplace.Length > 1)
+                if (parts.Length > 1)
                 {
-                    if (key is DateTime)
+                    if (value is DateTime)
                     {
                         // The format is applied with the current culture, not with the provider
                         // passed in.
-                        result.Replace(pattern, ((DateTime)key).ToString(splittedReplace[1]));
+                        result.Replace(pattern, ((DateTime)value).ToString(parts[1]));
                     }
-                    if (key is long)
+                    if (value is long)
                     {
-                        result.Replace(pattern, ((long)key).ToString(splittedReplace[1]));
+                        result.Replace(pattern, ((long)value).ToString(parts[1]));
                     }
-                    if (key is double)
+                    if (value is double)
                     {
-                        result.Replace(pattern, ((double)key).ToString(splittedReplace[1]));
+                        result.Replace(pattern, ((double)value).ToString(parts[1]));
                     }
 
-                    if (key is decimal)
+                    if (value is decimal)
                     {
-                        result.Replace(pattern, ((decimal)key).ToString(splittedReplace[1]));
+                        result.Replace(pattern, ((decimal)value).ToString(parts[1]));
                     }
-                    if (key is string)
+                    if (value is string)
                     {
-                        result.Replace(pattern, key.ToString());
+                        result.Replace(pattern, value.ToString());
                     }
                 }
                 else
                 {
-                    result.Replace(pattern, key?.ToString());
+                    result.Replace(pattern, value?.ToString());
                 }
             }
             return result.ToString();
@@ -96,27 +96,27 @@ namespace Pilot.Xps.Domain
             var result = new StringBuilder(format);
             MatchCollection matches = Regex.Matches(format, @"\{(.+?)\}");
 
-            var enumerable1 = matches.Cast<Match>().Select(matche => matche.Groups[1].Value).ToList();
-            foreach (var replace in enumerable1)
+            var placeholders = matches.Cast<Match>().Select(match => match.Groups[1].Value).ToList();
+            foreach (var placeholder in placeholders)
             {
                 // Here every colon splits, but only the name part is used, and the whole
                 // placeholder, format included, is replaced by the string value.
-                var splittedReplace = replace.Split(new[] { ':' });
+                var parts = placeholder.Split(new[] { ':' });
 
-                if (splittedReplace.Length == 0)
+                if (parts.Length == 0)
                 {
                     continue;
                 }
 
                 attributes = new Dictionary<string, string>(attributes, StringComparer.OrdinalIgnoreCase);
 
-                var key = attributes.ContainsKey(splittedReplace[0])
-                    ? attributes[splittedReplace[0]]
-                    : String.Format("{{{0}}}", replace);
+                var value = attributes.ContainsKey(parts[0])
+                    ? attributes[parts[0]]
+                    : String.Format("{{{0}}}", placeholder);
 
-                var pattern = String.Format("{{{0}}}", replace);
+                var pattern = String.Format("{{{0}}}", placeholder);
 
-                result.Replace(pattern, key?.ToString());
+                result.Replace(pattern, value?.ToString());
             }
             return result.ToString();
         }

@@ -36,11 +36,11 @@ namespace Pilot.Xps.Domain
 
             // The WPF packaging and annotation types used below are run on a single-threaded
             // apartment thread, and this call blocks until that work finishes.
-            ThreadExtensions.RunInStaThread<Stream>(() =>
+            ThreadExtensions.RunInStaThread(() =>
             {
-                var documentFacade = new XpsPartLoader(document.ActualFileSnapshot.Files.ToList(), _fileLoader);
+                var partLoader = new XpsPartLoader(document.ActualFileSnapshot.Files.ToList(), _fileLoader);
 
-                var xpsBody = documentFacade.DownloadXpsBody();              
+                var xpsBody = partLoader.DownloadXpsBody();              
                 // Every merge step below rewrites docStream in place, so the order of the steps is
                 // the order the parts land in the package.
                 using (var memoryStream = new MemoryStream(xpsBody))
@@ -48,23 +48,23 @@ namespace Pilot.Xps.Domain
                 {
                     // Signature definitions are written before the signatures themselves, so each
                     // signature can be attached to a definition already present in the package.
-                    var signatures = documentFacade.DownloadSignatures(out var signatureDefinitions);
+                    var signatures = partLoader.DownloadSignatures(out var signatureDefinitions);
                     MergeSignatureDefinitions(signatureDefinitions, docStream);
                     MergeSignatures(signatures, docStream);
 
-                    var annotations = documentFacade.DownloadAnnotations();
+                    var annotations = partLoader.DownloadAnnotations();
                     MergeAnnotations(annotations, docStream);
-                    var annotationMessages = documentFacade.DownloadAnnotationsMessages();
+                    var annotationMessages = partLoader.DownloadAnnotationsMessages();
                     MergeAnnotationsMessages(annotationMessages, docStream);
 
-                    var graphicLayerElements = documentFacade.DownloadGraphicLayerElements();
+                    var graphicLayerElements = partLoader.DownloadGraphicLayerElements();
                     // Whether any signature exists decides if graphics and labels may be drawn
                     // into the pages; with signatures everything stays floating so the signed
                     // content is not altered.
                     MergeGraphicLayerElements(graphicLayerElements, docStream, signatures.Any());
 
-                    var textLabels = documentFacade.DownloadTextLabels();
-                    var barcode = documentFacade.DownloadBarcode();
+                    var textLabels = partLoader.DownloadTextLabels();
+                    var barcode = partLoader.DownloadBarcode();
                     var resultStream = MergeLabelsAndBarcode(textLabels, barcode, signatures.Any(), document, type, docStream);
 
                     result = resultStream.ReadFully(); 
@@ -223,7 +223,7 @@ namespace Pilot.Xps.Domain
         /// The mirror of GetFloatingElements: every branch that returns the input there returns
         /// default here and the reverse, so no element is both floating and embedded.
         /// </summary>
-        private T GetEmbeddedElements<T>(T elements, bool hasSignatures, GraphicLayerOption layerOption, Func<T, T> getEmbeded)
+        private T GetEmbeddedElements<T>(T elements, bool hasSignatures, GraphicLayerOption layerOption, Func<T, T> getEmbedded)
         {
             if (layerOption == GraphicLayerOption.LoseGraphicLayers)
             {
@@ -248,7 +248,7 @@ namespace Pilot.Xps.Domain
                 return default;
             }
 
-            return getEmbeded(elements);
+            return getEmbedded(elements);
         }
     }
 }

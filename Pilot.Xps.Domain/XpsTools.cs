@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Xml;
 using System.Xml.Linq;
+using Pilot.Xps.Domain.Annotations;
 using Pilot.Xps.Domain.Labels;
 
 namespace Pilot.Xps.Domain
@@ -74,9 +75,7 @@ namespace Pilot.Xps.Domain
 
             // The caller owns the returned stream and must dispose it before the package is
             // flushed or closed.
-            var stream = part?.GetStream(mode);
-
-            return stream;
+            return part?.GetStream(mode);
         }
 
         /// <summary>
@@ -166,15 +165,11 @@ namespace Pilot.Xps.Domain
             // The new part is always linked from the first fixed page part, not from the document
             // sequence part.
             var documentPart = GetPagePart(package);
-            PackagePart newPart = null;
-
             // CreatePart throws if a part with this name already exists, so each call needs a
             // distinct dataFile.
-            newPart = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(dataFile, UriKind.Relative)), contentType);
+            var newPart = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(dataFile, UriKind.Relative)), contentType);
             if (newPart != null) documentPart.CreateRelationship(newPart.Uri, TargetMode.Internal, relsType);
-            Stream stream = newPart.GetStream(FileMode.Create);
-
-            return stream;
+            return newPart.GetStream(FileMode.Create);
         }
 
         /// <summary>
@@ -200,7 +195,7 @@ namespace Pilot.Xps.Domain
         internal static PackagePart GetDocumentPart(Package package)
         {
             var documentUri = package.GetParts()
-                .Where(part => part.ContentType == "application/vnd.ms-package.xps-fixeddocumentsequence+xml")
+                .Where(part => part.ContentType == AnnotationConstants.FIXED_DOCUMENT_SEQUENCE_CONTENT_TYPE)
                 .Select(part => part.Uri)
                 .FirstOrDefault();
 
@@ -273,12 +268,12 @@ namespace Pilot.Xps.Domain
                 return null;
             try
             {
-                var xmlnsm = new XmlNamespaceManager(new NameTable());
+                var namespaceManager = new XmlNamespaceManager(new NameTable());
                 // Binds unprefixed elements to the WPF presentation namespace, so a bare Path
                 // element can be loaded without an xmlns declaration.
-                xmlnsm.AddNamespace(string.Empty, "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
-                var context = new XmlParserContext(null, xmlnsm, null, XmlSpace.None);
-                var reader = System.Xml.XmlReader.Create(new StringReader(textBlock), null, context);
+                namespaceManager.AddNamespace(string.Empty, "http://schemas.microsoft.com/winfx/2006/xaml/presentation");
+                var context = new XmlParserContext(null, namespaceManager, null, XmlSpace.None);
+                var reader = XmlReader.Create(new StringReader(textBlock), null, context);
                 // Returns null if the markup does not load or its root is not a Path.
                 return XamlReader.Load(reader) as System.Windows.Shapes.Path;
             }

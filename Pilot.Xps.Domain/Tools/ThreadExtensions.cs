@@ -39,7 +39,7 @@ namespace Pilot.Xps.Domain.Tools
         /// <summary>
         /// Same as RunInStaThreadWithResult, without a result. On timeout it returns silently.
         /// </summary>
-        public static void RunInStaThread<T>(Action action)
+        public static void RunInStaThread(Action action)
         {
             Exception exception = null;
             var thread = new Thread(() =>
