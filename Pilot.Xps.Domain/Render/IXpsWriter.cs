@@ -12,7 +12,7 @@ namespace Pilot.Xps.Domain.Render
         Stream AddTextLabelsAndBarcode(Stream sourceStream, List<Tuple<string, Uri, Stream, int>> textLabels,
             Tuple<Tuple<string, Uri, Stream, int>, HorizontalAlignment, VerticalAlignment, double> barcode = null);
         Size GetFirstPageSizeFromXps(Stream docStream);
-        Stream InjectGraphicLayerElements(Stream sourceStream, List<GraphicLayerElement> graphicLayerElments);
+        Stream InjectGraphicLayerElements(Stream sourceStream, List<GraphicLayerElement> graphicLayerElements);
         List<Size> GetPagesSizes(Stream docStream);
     }
 }

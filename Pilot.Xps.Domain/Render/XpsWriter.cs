@@ -38,9 +38,9 @@ namespace Pilot.Xps.Domain.Render
 
         #region Public methods
 
-        public Stream InjectGraphicLayerElements(Stream sourceStream, List<GraphicLayerElement> graphicLayerElments)
+        public Stream InjectGraphicLayerElements(Stream sourceStream, List<GraphicLayerElement> graphicLayerElements)
         {
-            if (graphicLayerElments == null || graphicLayerElments.Count == 0)
+            if (graphicLayerElements == null || graphicLayerElements.Count == 0)
             {
                 return sourceStream;
             }
@@ -51,7 +51,7 @@ namespace Pilot.Xps.Domain.Render
             using (var resultPackage = Package.Open(resultStream, FileMode.OpenOrCreate, FileAccess.ReadWrite))
             {
                 var elementsGroup = new List<List<GraphicLayerElement>>();
-                foreach (var layer in graphicLayerElments.Where(l => l.ContentType == "xaml" || l.ContentType == "bitmap"))
+                foreach (var layer in graphicLayerElements.Where(l => l.ContentType == "xaml" || l.ContentType == "bitmap"))
                 {
                     // Groups elements by page number while keeping first-seen order, so each page
                     // part is loaded, rewritten and saved exactly once.
@@ -66,14 +66,14 @@ namespace Pilot.Xps.Domain.Render
                     }
                 }
 
-                foreach (var graphicLayerElements in elementsGroup)
+                foreach (var pageElements in elementsGroup)
                 {
-                    if (graphicLayerElements.Count == 0)
+                    if (pageElements.Count == 0)
                     {
                         continue;
                     }
 
-                    var sourcePagePart = GetSourcePagePart(sourcePackage, graphicLayerElements[0].PageNumber);
+                    var sourcePagePart = GetSourcePagePart(sourcePackage, pageElements[0].PageNumber);
                     if (sourcePagePart == null)
                     {
                         // A page that cannot be found is skipped; the other pages still get their
@@ -82,7 +82,7 @@ namespace Pilot.Xps.Domain.Render
                     }
 
 
-                    var imagesFiles = new List<ImageInfo>(graphicLayerElements.Count);
+                    var imagesFiles = new List<ImageInfo>(pageElements.Count);
 
                     using (var sourcePartStream = sourcePagePart.GetStream())
                     {
@@ -92,20 +92,20 @@ namespace Pilot.Xps.Domain.Render
                         // Only direct children of the FixedPage are searched. The first stamping
                         // creates the named canvas, and later stampings add their paths into that
                         // same canvas.
-                        XElement globalPathesCanvas = xmlSource.Nodes()
+                        XElement globalPathsCanvas = xmlSource.Nodes()
                             .FirstOrDefault(n => n is XElement && ((XElement)n).Attributes("Name").Any(atr => atr.Value.Equals(GraphicLayerElementsCanvasName))) as XElement;
-                        if (globalPathesCanvas == null)
+                        if (globalPathsCanvas == null)
                         {
                             //Create full Path"es for paste images inside
-                            var listOfLayerElements = CreatePathesWithImages(graphicLayerElements, imagesFiles, (double)xmlSource.Attribute(("Height")), (double)xmlSource.Attribute("Width"));
+                            var listOfLayerElements = CreatePathsWithImages(pageElements, imagesFiles, (double)xmlSource.Attribute(("Height")), (double)xmlSource.Attribute("Width"));
                             xmlSource.Add(XpsTools.TryParseXml(listOfLayerElements));
                         }
                         else
                         {
-                            var listOfLayerElements = GetListOfLayersForXps(graphicLayerElements, imagesFiles, (double)xmlSource.Attribute("Height"), (double)xmlSource.Attribute("Width"));
+                            var listOfLayerElements = GetListOfLayersForXps(pageElements, imagesFiles, (double)xmlSource.Attribute("Height"), (double)xmlSource.Attribute("Width"));
                             foreach (string pathElement in listOfLayerElements)
                             {
-                                globalPathesCanvas.Add(XpsTools.TryParseXml(pathElement));
+                                globalPathsCanvas.Add(XpsTools.TryParseXml(pathElement));
                             }
                         }
 
@@ -255,7 +255,7 @@ namespace Pilot.Xps.Domain.Render
             using (var resultPackage = Package.Open(resultStream, FileMode.OpenOrCreate, FileAccess.ReadWrite))
             {
                 var fixedDocInfo = new FixedDocInfo { FixedDocContents = new List<FixedDocContent>() };
-                XmlSerializer ser = new XmlSerializer(typeof(FixedDocInfo));
+                XmlSerializer serializer = new XmlSerializer(typeof(FixedDocInfo));
 
                 //Create or edit FixedDocInfo
                 if (XpsTools.IsDataFileExist(resultPackage, FixedDocInfoPath, FixedDocInfoPath, FixedDocInfoContentType))
@@ -263,7 +263,7 @@ namespace Pilot.Xps.Domain.Render
                     using (var stm = XpsTools.GetStreamInPackage(resultPackage, FixedDocInfoPath, FixedDocInfoPath, FixedDocInfoContentType, false))
                     {
 
-                        if (ser.Deserialize(stm) is FixedDocInfo deserializedFixedDocInfo)
+                        if (serializer.Deserialize(stm) is FixedDocInfo deserializedFixedDocInfo)
                             fixedDocInfo = deserializedFixedDocInfo;
                     }
                 }
@@ -305,7 +305,7 @@ namespace Pilot.Xps.Domain.Render
                     // intended here since nothing else writes to it.
                     using (StreamWriter writer = new StreamWriter(stm))
                     {
-                        ser.Serialize(writer, fixedDocInfo);
+                        serializer.Serialize(writer, fixedDocInfo);
                         writer.Flush();
                     }
                 }
@@ -340,7 +340,7 @@ namespace Pilot.Xps.Domain.Render
                         }
 
                         //old text_label(ы)
-                        var foundedCanvas = allContainers.FirstOrDefault(e => e.Attribute("Name").Value.Equals("text_label"));
+                        var foundCanvas = allContainers.FirstOrDefault(e => e.Attribute("Name").Value.Equals("text_label"));
 
                         int pageNumber = i;
                         if (textLabels != null && textLabels.Any())
@@ -352,14 +352,14 @@ namespace Pilot.Xps.Domain.Render
                             if (constantTextLabel != null)
                             {
                                 // Edit or Create <Canvas textBlockCanvasName > element
-                                if (foundedCanvas != null)
+                                if (foundCanvas != null)
                                 {
                                     // Children of the previous text_label canvas are merged into
                                     // the new one, so labels from earlier stampings survive.
-                                    foreach (var textLabelNode in foundedCanvas.Nodes())
+                                    foreach (var textLabelNode in foundCanvas.Nodes())
                                         constantTextLabel.Add(textLabelNode as XElement);
 
-                                    foundedCanvas.Remove();
+                                    foundCanvas.Remove();
                                 }
                                 xmlSource.Add(constantTextLabel);
                             }
@@ -411,31 +411,31 @@ namespace Pilot.Xps.Domain.Render
         /// can find it and append to it. Throws if graphicLayerElements is empty, because Aggregate
         /// needs at least one item.
         /// </summary>
-        private string CreatePathesWithImages(List<GraphicLayerElement> graphicLayerElements, List<ImageInfo> imagesFiles, double pageHeight, double pageWidth)
+        private string CreatePathsWithImages(List<GraphicLayerElement> graphicLayerElements, List<ImageInfo> imagesFiles, double pageHeight, double pageWidth)
         {
-            StringBuilder globalPathesCanvas = new StringBuilder();
-            globalPathesCanvas.AppendFormat(CultureInfo.InvariantCulture,
+            StringBuilder globalPathsCanvas = new StringBuilder();
+            globalPathsCanvas.AppendFormat(CultureInfo.InvariantCulture,
                 "<Canvas Name=\"{0}\" RenderTransform=\"1, 0, 0, 1, 0, 0\">",
                 GraphicLayerElementsCanvasName);
 
             var listOfLayerElements = GetListOfLayersForXps(graphicLayerElements, imagesFiles, pageHeight, pageWidth);
-            globalPathesCanvas.Append(listOfLayerElements.Aggregate((i, j) => i + j) + "</Canvas>");
-            return globalPathesCanvas.ToString();
+            globalPathsCanvas.Append(listOfLayerElements.Aggregate((i, j) => i + j) + "</Canvas>");
+            return globalPathsCanvas.ToString();
         }
 
         private List<string> GetListOfLayersForXps(List<GraphicLayerElement> graphicLayerElements, List<ImageInfo> imagesFiles, double pageHeight, double pageWidth)
         {
             var listOfLayerElements = new List<string>();
-            foreach (GraphicLayerElement graphicLayerElment in graphicLayerElements)
+            foreach (GraphicLayerElement graphicLayerElement in graphicLayerElements)
             {
                 // Every element gets a fresh temp file with a .png name, even bitmap content whose
                 // actual format is read back later by ImageHelper.
                 var tempGraphicLayerImagePath = Path.Combine(SpecialDirectoryProvider.GetTempPath(), Guid.NewGuid() + ".png");
 
-                switch (graphicLayerElment.ContentType)
+                switch (graphicLayerElement.ContentType)
                 {
                     case "bitmap":
-                        var contentElement = graphicLayerElment.GraphicLayerElementContent as RasterGraphicLayerElementContent;
+                        var contentElement = graphicLayerElement.GraphicLayerElementContent as RasterGraphicLayerElementContent;
                         using (var fileStream = File.Create(tempGraphicLayerImagePath))
                         {
                             contentElement.GetStream().CopyTo(fileStream);
@@ -444,9 +444,9 @@ namespace Pilot.Xps.Domain.Render
                     case "xaml":
                         RenderTargetBitmap renderTargetBitmap = null;
 
-                        var xamllContentElement = graphicLayerElment.GraphicLayerElementContent.GetStream();
+                        var xamlContentElement = graphicLayerElement.GraphicLayerElementContent.GetStream();
                         var graphicElementContentFactory = new GraphicElementContentFactory();
-                        var graphicLayerElementContent = graphicElementContentFactory.MakeContent("xaml", xamllContentElement);
+                        var graphicLayerElementContent = graphicElementContentFactory.MakeContent("xaml", xamlContentElement);
 
                         graphicLayerElementContent.Element.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
                         graphicLayerElementContent.Element.Arrange(new Rect(graphicLayerElementContent.Element.DesiredSize));
@@ -471,9 +471,9 @@ namespace Pilot.Xps.Domain.Render
 
                         using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                         {
-                            var vb = new VisualBrush(graphicLayerElementContent.Element);
+                            var visualBrush = new VisualBrush(graphicLayerElementContent.Element);
 
-                            drawingContext.DrawRectangle(vb, null, new Rect(new System.Windows.Point(), bounds.Size));
+                            drawingContext.DrawRectangle(visualBrush, null, new Rect(new System.Windows.Point(), bounds.Size));
                         }
 
                         renderTargetBitmap.Render(drawingVisual);
@@ -497,12 +497,12 @@ namespace Pilot.Xps.Domain.Render
                 // pixels at 300 dpi becomes 192.
                 var width = imageInfo.Width * 96 / (imageInfo.HorizontalResolution);
                 var height = imageInfo.Height * 96 / (imageInfo.VerticalResolution);
-                var newHeight = height * graphicLayerElment.Scale.Y;
-                var newWidth = width * graphicLayerElment.Scale.X;
-                var offsetX = graphicLayerElment.OffsetX;
-                var offsetY = graphicLayerElment.OffsetY;
+                var newHeight = height * graphicLayerElement.Scale.Y;
+                var newWidth = width * graphicLayerElement.Scale.X;
+                var offsetX = graphicLayerElement.OffsetX;
+                var offsetY = graphicLayerElement.OffsetY;
 
-                switch (graphicLayerElment.HorizontalAlignment)
+                switch (graphicLayerElement.HorizontalAlignment)
                 {
                     case HorizontalAlignment.Right:
                         // Right and Bottom alignment measure the offset from the far edge to the
@@ -519,7 +519,7 @@ namespace Pilot.Xps.Domain.Render
                     default:
                         break;
                 }
-                switch (graphicLayerElment.VerticalAlignment)
+                switch (graphicLayerElement.VerticalAlignment)
                 {
                     case VerticalAlignment.Bottom:
                         offsetY = pageHeight - offsetY - newHeight;
@@ -534,17 +534,17 @@ namespace Pilot.Xps.Domain.Render
                 }
 
                 System.Windows.Media.Matrix transformMatrix =
-                    new System.Windows.Media.Matrix(graphicLayerElment.Scale.X, 0, 0, graphicLayerElment.Scale.Y, offsetX,
+                    new System.Windows.Media.Matrix(graphicLayerElement.Scale.X, 0, 0, graphicLayerElement.Scale.Y, offsetX,
                         offsetY);
                 // Rotation is about the placed top-left corner, so the alignment offsets stay
                 // fixed while the image turns around them.
-                transformMatrix.RotateAt(graphicLayerElment.Angle, offsetX, offsetY);
+                transformMatrix.RotateAt(graphicLayerElement.Angle, offsetX, offsetY);
 
                 var newPathElement = new StringBuilder();
 
                 newPathElement.AppendFormat(CultureInfo.InvariantCulture,
                     "<Canvas RenderTransform=\"{0}, {1}, {2}, {3}, {4}, {5}\">",
-                    transformMatrix.M11, transformMatrix.M12, transformMatrix.M21, transformMatrix.M22, transformMatrix.OffsetX, transformMatrix.OffsetY, "graphicLayerElement" + graphicLayerElment.ElementId.ToString("N"));
+                    transformMatrix.M11, transformMatrix.M12, transformMatrix.M21, transformMatrix.M22, transformMatrix.OffsetX, transformMatrix.OffsetY, "graphicLayerElement" + graphicLayerElement.ElementId.ToString("N"));
 
                 // A rectangle of the unscaled image size, filled by the image one to one. Scaling
                 // comes only from the canvas transform above.
@@ -967,10 +967,10 @@ namespace Pilot.Xps.Domain.Render
             var barcodeTransform = barcodeXml.Attribute("RenderTransform");
             // Expects exactly six comma-separated invariant-culture numbers.
             string[] args = barcodeTransform.Value.Split(',');
-            var conv = args.Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
+            var matrixValues = args.Select(t => double.Parse(t, CultureInfo.InvariantCulture)).ToArray();
 
-            System.Windows.Media.Matrix barcodeMatrix = new System.Windows.Media.Matrix(conv[0], conv[1], conv[2], conv[3], conv[4], conv[5]);
-            barcodeMatrix.RotateAt(barcode.Item4, conv[4], conv[5]);
+            System.Windows.Media.Matrix barcodeMatrix = new System.Windows.Media.Matrix(matrixValues[0], matrixValues[1], matrixValues[2], matrixValues[3], matrixValues[4], matrixValues[5]);
+            barcodeMatrix.RotateAt(barcode.Item4, matrixValues[4], matrixValues[5]);
             barcodeTransform.SetValue(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3},{4},{5}", barcodeMatrix.M11, barcodeMatrix.M12, barcodeMatrix.M21, barcodeMatrix.M22, barcodeMatrix.OffsetX, barcodeMatrix.OffsetY));
 
             barcode = new Tuple<Tuple<string, Uri, Stream, int>, HorizontalAlignment, VerticalAlignment, double>(new Tuple<string, Uri, Stream, int>(barcodeXml.ToString(), barcode.Item1.Item2, barcode.Item1.Item3, barcode.Item1.Item4), barcode.Item2, barcode.Item3, barcode.Item4);
