@@ -28,7 +28,7 @@ namespace Pilot.Xps.Domain.Render
             return barcodeWriter.Encode(content);
         }
 
-        public static Tuple<string, Uri, Stream, int> GetBarcodeInPathes(string content, string offsetX, string offsetY, string barcodeHeight,
+        public static Tuple<string, Uri, Stream, int> GetBarcodeInPaths(string content, string offsetX, string offsetY, string barcodeHeight,
             string scale, bool showText, bool textOnly)
         {
             var barcodeXps = new Tuple<string, Uri, Stream, int>("", null, null, 0);
@@ -97,10 +97,10 @@ namespace Pilot.Xps.Domain.Render
             return barcodeXps;
         }
 
-        Tuple<string, Uri, Stream, int> IBarCodeCreator.GetBarcodeInPathes(string content, string offsetX, string offsetY, string barcodeHeight,
+        Tuple<string, Uri, Stream, int> IBarCodeCreator.GetBarcodeInPaths(string content, string offsetX, string offsetY, string barcodeHeight,
             string scale, bool showText, bool textOnly)
         {
-            return GetBarcodeInPathes(content, offsetX, offsetY, barcodeHeight, scale, showText, textOnly);
+            return GetBarcodeInPaths(content, offsetX, offsetY, barcodeHeight, scale, showText, textOnly);
         }
 
         public static string GetBarcodeDescription(string content, string barcodeHeight, string x, string y)

@@ -25,6 +25,6 @@ namespace Pilot.Xps.Domain.Render
         /// <param name="showText"></param>
         /// <param name="textOnly"></param>
         /// <returns>Path данного штриход-кода, путь до xps файла, размер шрифт, необходимый для генерации кода и размер в байтах этой информации (не используется)</returns>
-        Tuple<string, Uri, Stream, int> GetBarcodeInPathes(string content, string offsetX, string offsetY, string barcodeHeight, string scale, bool showText, bool textOnly);
+        Tuple<string, Uri, Stream, int> GetBarcodeInPaths(string content, string offsetX, string offsetY, string barcodeHeight, string scale, bool showText, bool textOnly);
     }
 }
